@@ -470,6 +470,7 @@ namespace lorreVik
             {
                 n_ifrmScrip.dgvSVHScripts.Rows.Add(((ed2ScriptElement)m_aScriptsSVH[i]).m_sIsActive, ((ed2ScriptElement)m_aScriptsSVH[i]).m_sText, ((ed2ScriptElement)m_aScriptsSVH[i]).m_sName);
             }
+            n_ifrmScrip.checkBoxValidateMessage.Checked = bool.Parse(m_alSettings["XSDVALIDATE"].ToString());
         }
 
         //Получение параметров из формы настроек в класс
@@ -486,6 +487,7 @@ namespace lorreVik
                 }
 
             }
+            m_alSettings["XSDVALIDATE"] = n_ifrmScrip.checkBoxValidateMessage.Checked.ToString();
         }
 
 

@@ -17,7 +17,7 @@ namespace lorreVik
         }
         // Условие XPATH 1
         bool vUsl1;
-        public bool FirstFlag
+        public bool Usl1
         {
             get { return vUsl1; }
             set { vUsl1 = value; }
@@ -33,7 +33,7 @@ namespace lorreVik
 
         // Условие XPATH 2
         bool vUsl2;
-        public bool SecondFlag
+        public bool Usl2
         {
             get { return vUsl2; }
             set { vUsl2 = value; }
