@@ -112,7 +112,7 @@ namespace lorreVik
             String baseDir = Path.GetFullPath(nBase);
             // The trailing separator stops a sibling folder such as "Exchange2" from passing as a
             // child of "Exchange".
-            if (!baseDir.EndsWith("\\")) baseDir += "\\";
+            if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString())) baseDir += Path.DirectorySeparatorChar;
             if (!Path.GetFullPath(nPath).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
                 throw new IOException("Путь вне каталога " + baseDir + ": " + nPath);
             // The path is returned unchanged, not in its resolved form, so callers keep building
@@ -203,9 +203,7 @@ namespace lorreVik
                         WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
                         // CreateProcedure moves the file out of the inbox and sends the first two
                         // replies itself.
-                        CreateProcedure(xmlFileName);
-                        // msgNumb is still zero on this path, since CreateProcedure does not hand
-                        // back the new ID.
+                        CreateProcedure(xmlFileName, ref msgNumb);
                         database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_STATUS = 'Проц.открыта'  WHERE ID = " + msgNumb);//5.7.49
                         break;
 
@@ -741,7 +739,7 @@ namespace lorreVik
         }
 
         //Создание процедуры и запись ее в базу
-        private void CreateProcedure(String iXMLfName)
+        private void CreateProcedure(String iXMLfName, ref int iMsgNumb)
         {
             String strQuery = String.Format("INSERT INTO  ED_PROCEDURES (PROC_EVELOPEID, PROC_PROCEDUREID, PROC_CUSTCODE, " +
                 " PROC_USERNAME, PROC_USERID,  PROC_ORG,   PROC_EDVERSION, " +
@@ -772,6 +770,7 @@ namespace lorreVik
             // Выгружаем уведомление о поступлении запроса на проведение ТО/ТП
             SendMessage("CMN.00002_np", idProc);
             SendMessage("ED.11002", idProc);//5.7.49
+            iMsgNumb = idProc;
         }
 
         //Создание процедуры и запись ее в базу 5.14.8

@@ -535,7 +535,7 @@ namespace lorreVik
                 {
                     if (item.Str2.Trim() != "")
                     {
-                        if ((sDocXml.IndexOf(item.Str2, StringComparison.OrdinalIgnoreCase) >= 0) == item.Usl1)
+                        if ((sDocXml.IndexOf(item.Str2, StringComparison.OrdinalIgnoreCase) >= 0) == item.Usl2)
                             errorList += "-" + item.Description + ";\r\n";
                     }
                     else
