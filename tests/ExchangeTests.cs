@@ -21,7 +21,21 @@ namespace lorreVik.Tests
             Assert.Equal(env, em.Reply("ED.11002").getFirstVal("InitialEnvelopeID"));
             Assert.Empty(Directory.GetFiles(em.InFolder));
             Assert.Equal(3L, Emulator.Query("SELECT COUNT(*) FROM ED_MESSAGES"));
-            Assert.True(File.Exists(Path.Combine(Application.StartupPath, "lorreVik.log")));
+            Assert.Contains("{ED.11002}", File.ReadAllText(Path.Combine(Application.StartupPath, "lorreVik.log")));
+            Assert.Contains("{ED.11002}", em.Form.Controls.Find("txtLog", true)[0].Text);
+        }
+
+        [Fact]
+        public void RequestDocumentCounts()
+        {
+            Emulator em = new Emulator();
+            em.OpenProcedure();
+            int id = System.Convert.ToInt32(Emulator.Query("SELECT ID FROM ED_PROCEDURES"));
+            Emulator.Query("UPDATE ED_PROCEDURES SET PROC_REQUESTDOC_CNT = 2; INSERT INTO ED_REQUESTDOC (ED_RQ_PROCID, ED_RQ_ISRECEIVE) VALUES (" + id + ", 0), (" + id + ", 1);");
+            int cnt = 0;
+            em.Form.database.GetRequestMSGCnt(id, ref cnt);
+            Assert.Equal(2, cnt);
+            Assert.Equal(1, em.Form.database.GetRequestDocCnt(id));
         }
 
         [Fact]
