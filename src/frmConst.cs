@@ -98,7 +98,7 @@ namespace lorreVik
             this.button1.UseVisualStyleBackColor = true;
             base.AutoScaleDimensions = new SizeF(6f, 13f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(600, 0x1a5);
+            base.ClientSize = new Size(600, 0x1c8);
             base.Controls.Add(this.groupBox1);
             base.Controls.Add(this.groupBox2);
             base.Controls.Add(this.button2);
