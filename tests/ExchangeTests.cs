@@ -301,6 +301,13 @@ namespace lorreVik.Tests
             em.Tick(11);
             Assert.Equal(new[] { "CMN.00002_np", "CMN.00004_np", "CMN.130100" }, em.Sent());
             Assert.Equal(1L, Emulator.Query("SELECT COUNT(*) FROM ED_PROCEDURES WHERE PROC_TYPE = 'ДО-2'"));
+
+            // A DO-3 report without a procedure ID finds its procedure by the envelope it answers.
+            string opened = (string)Emulator.Query("SELECT MSG_EVELOPEID FROM ED_MESSAGES WHERE MSG_TYPE = 'ED.11002'");
+            em.Drop("CMN.13012", "", Emulator.Doc("DO3Report", ""), opened, Emulator.V514);
+            em.Tick(11);
+            Assert.Equal(new[] { "CMN.00002_np", "CMN.00004_np", "CMN.13010_DO3" }, em.Sent());
+            Assert.Equal(procId, em.Reply("CMN.13010_DO3").getFirstVal("ProccessID"));
         }
 
         [Fact]

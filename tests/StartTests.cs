@@ -24,7 +24,7 @@ namespace lorreVik.Tests
             Assert.Contains(Const.App.VERSION, em.Form.Text);
             DataGridView procedures = (DataGridView)em.Form.Controls.Find("dgvProcedures", true)[0];
             DataGridView messages = (DataGridView)em.Form.Controls.Find("dgvMessages", true)[0];
-            em.Form.database.RefreshProcedureGrid();
+            em.Tick();
             Assert.Equal(1, procedures.Rows.Count);
             // Selecting the procedure shows its messages: the request and the two replies.
             procedures.Rows[0].Selected = true;
