@@ -35,13 +35,18 @@ namespace lorreVik.Tests
             Form.config.m_alUsers.Add(new ed2user("user1", "P1", true, InFolder, OutFolder));
         }
 
-        public static object Query(string sql)
+        /// <summary>Runs SQL whose values are bound as @p0, @p1 ...; returns the first column of the first row.</summary>
+        public static object Query(string sql, params object[] values)
         {
             using (SQLiteConnection con = new SQLiteConnection("Data Source=" + Path.Combine(Application.StartupPath, "ED_DATA.db")))
             {
                 con.Open();
                 using (SQLiteCommand cmd = new SQLiteCommand(sql, con))
+                {
+                    for (int i = 0; i < values.Length; i++)
+                        cmd.Parameters.AddWithValue("@p" + i, values[i]);
                     return cmd.ExecuteScalar();
+                }
             }
         }
 
@@ -119,7 +124,7 @@ namespace lorreVik.Tests
         /// <summary>The last reply of the given type as it stands in the outbox.</summary>
         public ExXmlDocument Reply(string type)
         {
-            string file = (string)Query("SELECT MSG_FILENAME FROM ED_MESSAGES WHERE MSG_TOCUSTDIRECTION = 0 AND MSG_TYPE = '" + type + "' ORDER BY ID DESC LIMIT 1");
+            string file = (string)Query("SELECT MSG_FILENAME FROM ED_MESSAGES WHERE MSG_TOCUSTDIRECTION = 0 AND MSG_TYPE = @p0 ORDER BY ID DESC LIMIT 1", type);
             ExXmlDocument doc = new ExXmlDocument();
             doc.Load(Path.Combine(OutFolder, Path.GetFileName(file.Replace('\\', '/'))));
             return doc;
@@ -127,7 +132,7 @@ namespace lorreVik.Tests
 
         public static string Status(string procId)
         {
-            return (string)Query("SELECT PROC_STATUS FROM ED_PROCEDURES WHERE PROC_PROCEDUREID = '" + procId + "'");
+            return (string)Query("SELECT PROC_STATUS FROM ED_PROCEDURES WHERE PROC_PROCEDUREID = @p0", procId);
         }
     }
 }

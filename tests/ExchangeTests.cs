@@ -31,7 +31,7 @@ namespace lorreVik.Tests
             Emulator em = new Emulator();
             em.OpenProcedure();
             int id = System.Convert.ToInt32(Emulator.Query("SELECT ID FROM ED_PROCEDURES"));
-            Emulator.Query("UPDATE ED_PROCEDURES SET PROC_REQUESTDOC_CNT = 2; INSERT INTO ED_REQUESTDOC (ED_RQ_PROCID, ED_RQ_ISRECEIVE) VALUES (" + id + ", 0), (" + id + ", 1);");
+            Emulator.Query("UPDATE ED_PROCEDURES SET PROC_REQUESTDOC_CNT = 2; INSERT INTO ED_REQUESTDOC (ED_RQ_PROCID, ED_RQ_ISRECEIVE) VALUES (@p0, 0), (@p0, 1);", id);
             int cnt = 0;
             em.Form.database.GetRequestMSGCnt(id, ref cnt);
             Assert.Equal(2, cnt);
