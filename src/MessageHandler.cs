@@ -385,6 +385,7 @@ namespace lorreVik
                         if (message.versionFormat == "5.14.2-3.3.21")//5.14.8 - если ДО-2/3 выгружалась не через основную процедуру, ее следует создать
                         {
                             CreateDo2(xmlFileName, ref msgNumb);
+                            xmlFileName = message.xmlFileName; //файл уже перенесен в архив процедуры
                             SendMessage("CMN.00002_np", msgNumb);
                             SendMessage("CMN.00004_np", msgNumb);
                         }
@@ -398,7 +399,8 @@ namespace lorreVik
                             // updated but the file is not stored, and the "_np" refusal is sent.
                             if (message.newProcedureId != "") //5.0.25
                             {
-                                WriteMsgToBase(xmlFileName, msgNumb);
+                                if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен в CreateDo2
+                                    WriteMsgToBase(xmlFileName, msgNumb);
                                 //5.7.49 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3
                                 database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-2', PROC_TYPE = 'ДО-2', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 message.documentID = message.containerID;
@@ -416,7 +418,8 @@ namespace lorreVik
                         //////То есть, происходит выгрузка отказа Идти Перегрузка ФЛК - Загрузка сообщения CMN.13011=>(ТамК) DO2error
                         else if (((m_sGSettings.m_aScriptsSVH["SC_OTKAZUSL"] as ed2ScriptElement).m_sIsActive == true) && (message.IsFindBugInDo("DO2", xmlFileName) == true))
                         {
-                            WriteMsgToBase(xmlFileName, msgNumb);
+                            if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен в CreateDo2
+                                WriteMsgToBase(xmlFileName, msgNumb);
                             //5.7.49 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3
                             database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-1', PROC_TYPE = 'ДО-1', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                             message.documentID = message.containerID;
@@ -462,7 +465,8 @@ namespace lorreVik
                             // Here both an empty and a null procedure ID count as unfilled.
                             if (((message.newProcedureId != "") && (message.newProcedureId != null))) //5.0.25
                             {
-                                WriteMsgToBase(xmlFileName, msgNumb);
+                                if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен выше
+                                    WriteMsgToBase(xmlFileName, msgNumb);
                                 database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-3', PROC_TYPE = 'ДО-2', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 message.documentID = message.containerID;
                                 SendMessage("CMN.13019", msgNumb);
@@ -479,7 +483,8 @@ namespace lorreVik
                             //Ошибок нет или есть только предупреждения и ошибки предупреждения не блокируют ДО-3
                             if ((message.newProcedureId != "") && (message.newProcedureId != null))
                             {
-                                WriteMsgToBase(xmlFileName, msgNumb);
+                                if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен выше
+                                    WriteMsgToBase(xmlFileName, msgNumb);
                                 //5.9.4 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3   
                                 database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отчетность ДО-3 предоставлена', OWNERNAME= '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 message.documentID = message.containerID;
@@ -798,6 +803,7 @@ namespace lorreVik
                                    "1", SqlText(fNameTo)); //1 - входящее, 0 -исходящее
 
             database.ExecuteInsertQuery(sqlQuery);
+            message.xmlFileName = fNameTo;
             iMsgNumb = idProc;
         }
 

@@ -140,6 +140,7 @@ namespace lorreVik
                     break;
                 case "ED.110020":
                 case "DO3":
+                case "TREB":
                     do3StartDate = xDoc.getFirstVal("DateBegin");
                     do3EndDate = xDoc.getFirstVal("DateEnd");
                     do3Licence = xDoc.getFirstVal("Licence");

@@ -273,17 +273,23 @@ namespace lorreVik.Tests
         public void Requirement()
         {
             Emulator em = new Emulator();
+            em.Drop("DO3", "", Emulator.Doc("DO3Request", "<d:DateBegin>2026-11-01</d:DateBegin><d:DateEnd>2026-11-30</d:DateEnd>"));
+            em.Tick();
             em.Drop("TREB", "", Emulator.Doc("Requirement", ""));
             em.Tick();
-            Assert.Equal(new[] { "ED.13004" }, em.Sent());
-            Assert.Equal(1L, Emulator.Query("SELECT COUNT(*) FROM ED_PROCEDURES WHERE PROC_TYPE = 'ТРЕБ'"));
+            Assert.Equal(new[] { "CMN.13013", "ED.13004" }, em.Sent());
+            // The requirement opens a procedure with an ID of its own, which its reply carries.
+            string trebId = (string)Emulator.Query("SELECT PROC_PROCEDUREID FROM ED_PROCEDURES WHERE PROC_TYPE = 'ТРЕБ'");
+            Assert.NotEqual(trebId, Emulator.Query("SELECT PROC_PROCEDUREID FROM ED_PROCEDURES WHERE PROC_TYPE = 'ДО-3'"));
+            Assert.Equal(trebId, em.Reply("ED.13004").getFirstVal("ProccessID"));
         }
 
         [Fact]
         public void Version514Branches()
         {
             Emulator em = new Emulator();
-            string procId = em.OpenProcedure();
+            string procId = em.OpenProcedure(Emulator.V514);
+            Assert.Equal(procId, em.Reply("ED.11002").getFirstVal("ProcedureID"));
             string reg = ReportDO1(em, procId, Emulator.V514);
             em.Tick(10);
             Assert.Equal(new[] { "CMN.00004", "CMN.13010" }, em.Sent());
@@ -296,7 +302,8 @@ namespace lorreVik.Tests
             em.Tick();
             Assert.Equal(new[] { "CMN.13014", "CMN.13042" }, em.Sent());
 
-            // A DO-2 report without a procedure gets one of its own.
+            // A DO-2 report without a procedure gets one of its own; no rule refuses it.
+            em.Script("SC_OTKAZUSL", true);
             em.Drop("CMN.13011", "", Emulator.Doc("DO2Report", "<d:OrganizationName>ООО Получатель</d:OrganizationName><d:ReportDate>2026-12-02</d:ReportDate>"), "", Emulator.V514);
             em.Tick(11);
             Assert.Equal(new[] { "CMN.00002_np", "CMN.00004_np", "CMN.130100" }, em.Sent());
@@ -308,6 +315,35 @@ namespace lorreVik.Tests
             em.Tick(11);
             Assert.Equal(new[] { "CMN.00002_np", "CMN.00004_np", "CMN.13010_DO3" }, em.Sent());
             Assert.Equal(procId, em.Reply("CMN.13010_DO3").getFirstVal("ProccessID"));
+        }
+
+        [Fact]
+        public void Version514ReportsRefusedAreStoredOnce()
+        {
+            Emulator em = new Emulator();
+            string procId = em.OpenProcedure(Emulator.V514);
+            string doc = Emulator.Doc("DO2Report", "<d:OrganizationName>ООО Получатель</d:OrganizationName><d:ReportDate>2026-12-02</d:ReportDate>");
+            em.Script("SC_OTKAZ_DO2", true);
+            em.Drop("CMN.13011", "", doc, "", Emulator.V514);
+            em.Tick();
+            Assert.Equal(new[] { "CMN.00002_np", "CMN.00004_np", "CMN.13019" }, em.Sent());
+            Assert.Equal(1L, Emulator.Query("SELECT COUNT(*) FROM ED_PROCEDURES WHERE PROC_STATUS = 'Отказ ДО-2'"));
+
+            em.Script("SC_OTKAZ_DO2", false);
+            em.Script("SC_OTKAZUSL", true);
+            em.Form.config.errorList.Add(new DocError { Type = "DO2", Usl1 = true, Str1 = "Получатель", Str2 = "", Description = "Неверный получатель" });
+            em.Drop("CMN.13011", "", doc, "", Emulator.V514);
+            em.Tick();
+            Assert.Equal(new[] { "CMN.00002_np", "CMN.00004_np", "CMN.13019" }, em.Sent());
+
+            string opened = (string)Emulator.Query("SELECT MSG_EVELOPEID FROM ED_MESSAGES WHERE MSG_TYPE = 'ED.11002'");
+            em.Script("SC_OTKAZ_DO3", true);
+            em.Drop("CMN.13012", procId, Emulator.Doc("DO3Report", ""), opened, Emulator.V514);
+            em.Tick();
+            Assert.Equal(new[] { "CMN.00002_np", "CMN.00004_np", "CMN.13019" }, em.Sent());
+            Assert.Equal("Отказ ДО-3", Emulator.Status(procId));
+            Assert.Equal(3L, Emulator.Query("SELECT COUNT(*) FROM ED_MESSAGES WHERE MSG_TOCUSTDIRECTION = 1 AND MSG_TYPE IN ('CMN.13011', 'CMN.13012')"));
+            Assert.Empty(Directory.GetFiles(em.InFolder));
         }
 
         [Fact]
