@@ -112,12 +112,12 @@ namespace lorreVik
                 case "CMN.13020":
                     newProcedureId = xDoc.getFirstVal("ProccessID");
                     containerID = xDoc.getFirstVal("DocumentID");
-                    documentDate = DateTime.Parse(xDoc.getFirstVal("ActDate") ?? DateTime.Now.ToShortTimeString());
+                    documentDate = xDoc.getFirstVal("ActDate") != "" ? DateTime.Parse(xDoc.getFirstVal("ActDate")) : DateTime.Now;
                     break;
                 case "CMN.13009":
                     newProcedureId = xDoc.getFirstVal("ProccessID");
                     containerID = xDoc.getFirstVal("DocumentID");
-                    documentDate = DateTime.Parse(xDoc.getFirstVal("ReportDate") ?? DateTime.Now.ToShortTimeString());
+                    documentDate = xDoc.getFirstVal("ReportDate") != "" ? DateTime.Parse(xDoc.getFirstVal("ReportDate")) : DateTime.Now;
                     owneName = xDoc.getFirstVal("PersonSurname") + " " + xDoc.getFirstVal("PersonName");
                     break;
                 case "CMN.13023":
@@ -135,7 +135,7 @@ namespace lorreVik
                     OrganizationNameTmp = xDoc.getFirstVal("OrganizationName"); 
                     if (newProcedureId == "")
                         newProcedureId = System.Guid.NewGuid().ToString();
-                    documentDate = DateTime.Parse(xDoc.getFirstVal("ReportDate") ?? DateTime.Now.ToShortTimeString());
+                    documentDate = xDoc.getFirstVal("ReportDate") != "" ? DateTime.Parse(xDoc.getFirstVal("ReportDate")) : DateTime.Now;
                     owneName = xDoc.getFirstVal("PersonSurname") + " " + xDoc.getFirstVal("PersonName");
                     break;
                 case "ED.110020":

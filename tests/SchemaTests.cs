@@ -7,9 +7,18 @@ namespace lorreVik.Tests
         static Emulator Checking(out string procId)
         {
             Emulator em = new Emulator();
-            procId = em.OpenProcedure();
             em.Form.config.m_alSettings["XSDVALIDATE"] = "True";
+            procId = em.OpenProcedure();
             return em;
+        }
+
+        [Fact]
+        public void ValidRequestOpensProcedure()
+        {
+            string procId;
+            Emulator em = Checking(out procId);
+            Assert.Equal("Проц.открыта", Emulator.Status(procId));
+            Assert.Equal(procId, em.Reply("ED.11002").getFirstVal("ProcedureID"));
         }
 
         [Fact]
@@ -27,11 +36,13 @@ namespace lorreVik.Tests
         {
             string procId;
             Emulator em = Checking(out procId);
-            em.Drop("CMN.13009", procId, Emulator.Doc("DO1Report", Emulator.DO1Report.Replace("<d:ReportNumber>DO1-0001</d:ReportNumber>", "")));
+            // A report without its date is read and refused with the validator's text.
+            em.Drop("CMN.13011", procId, Emulator.Doc("DO2Report", "<d:OrganizationName>ООО Получатель</d:OrganizationName>" +
+                "<d:Person><d:PersonSurname>Петров</d:PersonSurname><d:PersonName>Петр</d:PersonName></d:Person>"));
             em.Tick();
             Assert.Equal(new[] { "CMN.00001P" }, em.Sent());
-            Assert.Contains("ReportNumber", em.Reply("CMN.00001P").getFirstVal("ResultDescription"));
-            Assert.Equal(1L, Emulator.Query("SELECT COUNT(*) FROM ED_MESSAGES WHERE MSG_TYPE = 'CMN.13009' AND MSG_TOCUSTDIRECTION = 1"));
+            Assert.Contains("ReportDate", em.Reply("CMN.00001P").getFirstVal("ResultDescription"));
+            Assert.Equal(1L, Emulator.Query("SELECT COUNT(*) FROM ED_MESSAGES WHERE MSG_TYPE = 'CMN.13011' AND MSG_TOCUSTDIRECTION = 1"));
             Assert.Equal("Проц.открыта", Emulator.Status(procId));
         }
 
@@ -40,10 +51,10 @@ namespace lorreVik.Tests
         {
             string procId;
             Emulator em = Checking(out procId);
-            em.Drop("CMN.13023", "", Emulator.Doc("OwnerLetter", ""));
+            em.Drop("CMN.13023", "", Emulator.Doc("Letter", ""));
             em.Tick();
             Assert.Equal(new[] { "CMN.00001" }, em.Sent());
-            Assert.Equal("XSD schema for OwnerLetter not found", em.Reply("CMN.00001").getFirstVal("ResultDescription"));
+            Assert.Equal("XSD schema for Letter not found", em.Reply("CMN.00001").getFirstVal("ResultDescription"));
         }
 
         [Fact]
