@@ -72,9 +72,9 @@ namespace lorreVik
         public void RefreshProcedureGrid()
         {
             int currentMainDocId = 0;
-            // Если не первой строке обновления не происходит
+            // Выбранная процедура запоминается по ее ID
             if (iGridView.SelectedRows.Count > 0)
-                currentMainDocId = iGridView.SelectedRows[0].Cells["ID"].RowIndex;
+                currentMainDocId = Convert.ToInt32(iGridView.SelectedRows[0].Cells["ID"].Value);
 
             SetConnection();
             sql_con.Open();
@@ -88,10 +88,10 @@ namespace lorreVik
             iGridView.DataSource = dt;
             sql_con.Close();
 
-            // The position is checked against the new row count in case the reload returned fewer
-            // rows.
-            if (currentMainDocId > 0 && currentMainDocId < iGridView.Rows.Count)
-                iGridView.Rows[currentMainDocId].Selected = true;
+            // The same procedure is selected again wherever the reload placed it.
+            foreach (DataGridViewRow row in iGridView.Rows)
+                if (Convert.ToInt32(row.Cells["ID"].Value) == currentMainDocId)
+                    row.Selected = true;
         }
 
         // Get last message ID
@@ -102,17 +102,17 @@ namespace lorreVik
             SetConnection();
             sql_con.Open();
             sql_cmd = sql_con.CreateCommand();
-            sql_cmd.CommandText = SQL_MSG_GETLASTID + "@envelopeId AND MSG_PROCEDUREID = @procedureId";
+            sql_cmd.CommandText = SQL_MSG_GETLASTID + "@envelopeId AND MSG_PROCEDUREID = @procedureId ORDER BY ID DESC";
             sql_cmd.Parameters.AddWithValue("@envelopeId", nsInitEvelopeId ?? "");
             sql_cmd.Parameters.AddWithValue("@procedureId", nsProcedure ?? "");
             using (SQLiteDataReader rdr = sql_cmd.ExecuteReader())
             {
-                // Only the first returned row is read. With no match, the type stays empty and the
+                // Only the last stored row is read. With no match, the type stays empty and the
                 // number stays 0.
                 if (rdr.Read())
                 {
                     nsMeType = rdr[0].ToString();
-                    if (rdr[1] != null)
+                    if (rdr[1] != DBNull.Value)
                         niMsgNumb = Convert.ToInt32(rdr[1]);
                 }
             }
@@ -127,14 +127,14 @@ namespace lorreVik
             sql_con.Open();
             sql_cmd = sql_con.CreateCommand();
             // Unlike GetLastMessageID, this looks up by envelope only, across all procedures.
-            sql_cmd.CommandText = SQL_MSG_GETLASTID + "@envelopeId";
+            sql_cmd.CommandText = SQL_MSG_GETLASTID + "@envelopeId ORDER BY ID DESC";
             sql_cmd.Parameters.AddWithValue("@envelopeId", nsInitEvelopeId ?? "");
             using (SQLiteDataReader rdr = sql_cmd.ExecuteReader())
             {
                 if (rdr.Read())
                 {
                     nsMeType = rdr[0].ToString();
-                    if (rdr[1] != null)
+                    if (rdr[1] != DBNull.Value)
                         niMsgNumb = Convert.ToInt32(rdr[1]);
                 }
             }
@@ -181,7 +181,7 @@ namespace lorreVik
                 // With no matching row, nMSgCnt keeps the caller's value.
                 if (rdr.Read())
                 {
-                    if (rdr[0] != null)
+                    if (rdr[0] != DBNull.Value)
                         nMSgCnt = Convert.ToInt32(rdr[0]);
                 }
             }
@@ -193,18 +193,24 @@ namespace lorreVik
         {
             SetConnection();
             sql_con.Open();
-            sql_cmd = sql_con.CreateCommand();
-            // Получить идентификатор
-            sql_cmd.CommandText = n_txtQuery + "SELECT last_insert_rowid();";
             int nId = 0;
-            using (SQLiteDataReader rdr = sql_cmd.ExecuteReader())
+            try
             {
-                if (rdr.Read())
+                sql_cmd = sql_con.CreateCommand();
+                // Получить идентификатор
+                sql_cmd.CommandText = n_txtQuery + "SELECT last_insert_rowid();";
+                using (SQLiteDataReader rdr = sql_cmd.ExecuteReader())
                 {
-                    nId = Convert.ToInt32(rdr[0]);
+                    if (rdr.Read())
+                    {
+                        nId = Convert.ToInt32(rdr[0]);
+                    }
                 }
             }
-            sql_con.Close();
+            finally
+            {
+                sql_con.Close();
+            }
 
             return nId;
         }
@@ -284,10 +290,16 @@ namespace lorreVik
             {
                 SetConnection();
                 sql_con.Open();
-                sql_cmd = sql_con.CreateCommand();
-                sql_cmd.CommandText = niSQL;
-                sql_cmd.ExecuteNonQuery();
-                sql_con.Close();
+                try
+                {
+                    sql_cmd = sql_con.CreateCommand();
+                    sql_cmd.CommandText = niSQL;
+                    sql_cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    sql_con.Close();
+                }
             }
         }
 

@@ -396,7 +396,7 @@ namespace lorreVik
                         if ((m_sGSettings.m_aScriptsSVH["SC_OTKAZ_DO2"] as ed2ScriptElement).m_sIsActive == true)
                         {
                             // An empty procedure ID means an unfilled procedure: the status is
-                            // updated but the file is not stored, and the "_np" refusal is sent.
+                            // updated and the "_np" refusal is sent.
                             if (message.newProcedureId != "") //5.0.25
                             {
                                 if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен в CreateDo2
@@ -408,6 +408,8 @@ namespace lorreVik
                             }
                             else//5.6.38 - начало - используетянезаполненная процедура - ошибка
                             {
+                                if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен в CreateDo2
+                                    WriteMsgToBase(xmlFileName, msgNumb);
                                 //5.7.49 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3
                                 database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_STATUS = 'Отказ ДО-2', PROC_TYPE = 'ДО-2', OWNERNAME= '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 SendMessage("CMN.13019_np", msgNumb);
@@ -421,7 +423,7 @@ namespace lorreVik
                             if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен в CreateDo2
                                 WriteMsgToBase(xmlFileName, msgNumb);
                             //5.7.49 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3
-                            database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-1', PROC_TYPE = 'ДО-1', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                            database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-2', PROC_TYPE = 'ДО-2', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                             message.documentID = message.containerID;
                             SendMessage("CMN.13019", msgNumb);
                             message.errorList = "";
@@ -467,12 +469,14 @@ namespace lorreVik
                             {
                                 if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен выше
                                     WriteMsgToBase(xmlFileName, msgNumb);
-                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-3', PROC_TYPE = 'ДО-2', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-3', PROC_TYPE = 'ДО-3', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 message.documentID = message.containerID;
                                 SendMessage("CMN.13019", msgNumb);
                             }
                             else//5.6.38 - начало - используетянезаполненная процедура - ошибка
                             {
+                                if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен выше
+                                    WriteMsgToBase(xmlFileName, msgNumb);
                                 database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-3'  WHERE ID = " + msgNumb);
                                 message.documentID = message.containerID;
                                 SendMessage("CMN.13019_np", msgNumb);
@@ -494,6 +498,8 @@ namespace lorreVik
                             }
                             else
                             {
+                                if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен выше
+                                    WriteMsgToBase(xmlFileName, msgNumb);
                                 // The owner name is passed as an empty string in this branch.
                                 database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010_DO3", 10, message.envelopeID, message.documentID, m_iCurrentUser, "", "3");//6.0.16 - Назначена пустая строка
                             }

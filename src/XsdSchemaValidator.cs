@@ -77,19 +77,31 @@ namespace lorreVik
                     foreach (XmlNode objNd in xmldoc.SelectNodes("//*[local-name()='Object']"))
                     {
                         // The first child of each Object element names the schema file; any prefix
-                        // before ":" is dropped, so "ns:Order" reads Order.xsd.
-                        objectName = objNd.FirstChild.Name;
+                        // before ":" is dropped, so "ns:Order" reads Order.xsd. An empty Object names
+                        // none and finds no schema.
+                        objectName = objNd.FirstChild == null ? "" : objNd.FirstChild.Name;
                         if (objectName.IndexOf(":") > 0)
                             objectName = objectName.Substring(objectName.IndexOf(":") + 1);
                         if (File.Exists(Path.Combine(xsdPath, objectName + ".xsd")))
                         {
-                            XmlSchema schema = XmlSchema.Read(new XmlTextReader(Path.Combine(xsdPath, objectName + ".xsd")), null);
+                            XmlSchema schema;
+                            using (XmlTextReader schemaReader = new XmlTextReader(Path.Combine(xsdPath, objectName + ".xsd")))
+                                schema = XmlSchema.Read(schemaReader, null);
                             XmlDocument objXmlDoc = new XmlDocument();
                             objXmlDoc.Schemas.Add(schema);
                             // Each object's inner XML is reparsed as its own document, so reported
                             // line and position are relative to that fragment, not the whole file.
                             objXmlDoc.LoadXml(objNd.InnerXml);
                             objXmlDoc.Validate(valHandler);
+                            // A root in a namespace that the schema does not declare raises no event,
+                            // so it is reported here.
+                            if (objXmlDoc.DocumentElement.SchemaInfo.Validity == XmlSchemaValidity.NotKnown)
+                            {
+                                string notDeclared = string.Format("The '{0}' element in namespace '{1}' is not declared in {2}.xsd.",
+                                    objXmlDoc.DocumentElement.LocalName, objXmlDoc.DocumentElement.NamespaceURI, objectName);
+                                validationResult += notDeclared + "\r\n";
+                                validationErrors.Add(new ValidationError(notDeclared, objXmlDoc.DocumentElement.Name, objXmlDoc.DocumentElement.Name, 1, 1));
+                            }
                             // With firstError set, the scan stops after the first object that
                             // produced errors; otherwise every object is validated and errors
                             // accumulate.

@@ -91,6 +91,8 @@ namespace lorreVik
             messageType = xDoc.getFirstVal("MessageType");
             userID = xDoc.getFirstVal("ParticipantID");
             userName = userName.Replace("smtp://eps.customs.ru/", "");
+            // Replies refer to the document of this message, not to one read before it.
+            containerID = documentID = xDoc.getFirstVal("DocumentID");
             
             switch (this.messageType)
             {
@@ -185,7 +187,7 @@ namespace lorreVik
             xDoc.SelectSingleNode("//m1:Envelope/m1:Header/roi:RoutingInf/roi:ReceiverInformation", nsMngr).InnerText = "smtp://eps.customs.ru/" + userName;
             //<roi:PreparationDateTime></roi:PreparationDateTime>
             System.Xml.XmlNode newElem = xDoc.SelectSingleNode("//m1:Envelope/m1:Header/roi:RoutingInf/roi:PreparationDateTime", nsMngr);
-            newElem.InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";      //     Внутреннее содержание элемента********* 
+            newElem.InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");      //     Внутреннее содержание элемента********* 
             //<m2:ParticipantID></m2:ParticipantID>
             xDoc.SelectSingleNode("//m1:Envelope/m1:Header/m2:EDHeader/m2:ParticipantID", nsMngr).InnerText = userID;
 
@@ -333,21 +335,22 @@ namespace lorreVik
                     {
                         i++;
                         sTestRrr += "<wh_ai:Good>";
+                        int goodStart = sTestRrr.Length;
                         try
                         {
                             sTestRrr += "<catWH_ru:GoodsNumber>" + i.ToString() + "</catWH_ru:GoodsNumber>";
-                            sTestRrr += "<catWH_ru:GoodsTNVEDCode>" + bb[j].SelectNodes("//*[local-name()='GoodsTNVEDCode']")[j].InnerText + "</catWH_ru:GoodsTNVEDCode>";
-                            sTestRrr += "<catWH_ru:InvoiceCost>" + bb[j].SelectNodes("//*[local-name()='InvoiceCost']")[j].InnerText + "</catWH_ru:InvoiceCost>";
-                            sTestRrr += "<catWH_ru:CurrencyCode>" + bb[j].SelectNodes("//*[local-name()='CurrencyCode']")[j].InnerText + "</catWH_ru:CurrencyCode>";
-                            sTestRrr += "<catWH_ru:GoodsDescription>" + bb[j].SelectNodes("//*[local-name()='GoodsDescription']")[j].InnerText + "</catWH_ru:GoodsDescription>";
+                            sTestRrr += "<catWH_ru:GoodsTNVEDCode>" + bb[j].SelectSingleNode(".//*[local-name()='GoodsTNVEDCode']").InnerText + "</catWH_ru:GoodsTNVEDCode>";
+                            sTestRrr += "<catWH_ru:InvoiceCost>" + bb[j].SelectSingleNode(".//*[local-name()='InvoiceCost']").InnerText + "</catWH_ru:InvoiceCost>";
+                            sTestRrr += "<catWH_ru:CurrencyCode>" + bb[j].SelectSingleNode(".//*[local-name()='CurrencyCode']").InnerText + "</catWH_ru:CurrencyCode>";
+                            sTestRrr += "<catWH_ru:GoodsDescription>" + bb[j].SelectSingleNode(".//*[local-name()='GoodsDescription']").InnerXml + "</catWH_ru:GoodsDescription>";
                             sTestRrr += "<catWH_ru:BruttoVolQuant>";
-                            sTestRrr += "<catWH_ru:GoodsQuantity>" + bb[j].SelectNodes("//*[local-name()='GoodsQuantity']")[j].InnerText + "</catWH_ru:GoodsQuantity>";
+                            sTestRrr += "<catWH_ru:GoodsQuantity>" + bb[j].SelectSingleNode(".//*[local-name()='GoodsQuantity']").InnerText + "</catWH_ru:GoodsQuantity>";
                             sTestRrr += "<catWH_ru:MeasureUnitQualifierName>КГ</catWH_ru:MeasureUnitQualifierName><catWH_ru:MeasureUnitQualifierCode>166</catWH_ru:MeasureUnitQualifierCode></catWH_ru:BruttoVolQuant>";
                             sTestRrr += "<wh_ai:DocBruttoWeight>600</wh_ai:DocBruttoWeight>";
                             sTestRrr += "<wh_ai:BillDocument>";
-                            sTestRrr += "<cat_ru:PrDocumentName>" + bb[j].SelectSingleNode("//*[local-name()='PrDocumentName']").InnerText + "</cat_ru:PrDocumentName>";
-                            sTestRrr += "<cat_ru:PrDocumentNumber>" + bb[j].SelectSingleNode("//*[local-name()='PrDocumentNumber']").InnerText + "</cat_ru:PrDocumentNumber>";
-                            sTestRrr += "<cat_ru:PrDocumentDate>" + bb[j].SelectSingleNode("//*[local-name()='PrDocumentDate']").InnerText + "</cat_ru:PrDocumentDate>";
+                            sTestRrr += "<cat_ru:PrDocumentName>" + bb[j].SelectSingleNode(".//*[local-name()='PrDocumentName']").InnerText + "</cat_ru:PrDocumentName>";
+                            sTestRrr += "<cat_ru:PrDocumentNumber>" + bb[j].SelectSingleNode(".//*[local-name()='PrDocumentNumber']").InnerText + "</cat_ru:PrDocumentNumber>";
+                            sTestRrr += "<cat_ru:PrDocumentDate>" + bb[j].SelectSingleNode(".//*[local-name()='PrDocumentDate']").InnerText + "</cat_ru:PrDocumentDate>";
                             sTestRrr += "<catWH_ru:PresentedDocumentModeCode>02013</catWH_ru:PresentedDocumentModeCode><catWH_ru:CustomNumber><cat_ru:CustomsCode>10607040</cat_ru:CustomsCode><cat_ru:RegistrationDate>2019-03-02</cat_ru:RegistrationDate><cat_ru:GTDNumber>0001234</cat_ru:GTDNumber><catWH_ru:WaybillNumPP>123</catWH_ru:WaybillNumPP></catWH_ru:CustomNumber>";
                             sTestRrr += "</wh_ai:BillDocument>";
                             sTestRrr += "<wh_ai:GoodsDamageFlag>true</wh_ai:GoodsDamageFlag><wh_ai:DamageDesc>Все сломано</wh_ai:DamageDesc><wh_ai:GoodsViolationFlag>1</wh_ai:GoodsViolationFlag>";
@@ -355,7 +358,8 @@ namespace lorreVik
 
                         catch
                         {
-
+                            // A good that lacks a field keeps none of its half-built elements.
+                            sTestRrr = sTestRrr.Substring(0, goodStart);
                         }
                         sTestRrr += "</wh_ai:Good>";
                     }
@@ -397,33 +401,37 @@ namespace lorreVik
                     {
                         i++;
                         partTwoTest += "<whgou:GoodInfo>";
+                        int goodStart = partTwoTest.Length;
                         try
                         {
                             partTwoTest += "<catWH_ru:GoodsNumber>" + i.ToString() + "</catWH_ru:GoodsNumber>";	
-                            partTwoTest += "<catWH_ru:GoodsTNVEDCode>" + bbbb[j].SelectNodes("//*[local-name()='GoodsTNVEDCode']")[j].InnerText + "</catWH_ru:GoodsTNVEDCode>";
-                            partTwoTest += "<catWH_ru:InvoiceCost>" + bbbb[j].SelectNodes("//*[local-name()='InvoiceCost']")[j].InnerText + "</catWH_ru:InvoiceCost>";
-                            partTwoTest += "<catWH_ru:CurrencyCode>" + bbbb[j].SelectNodes("//*[local-name()='CurrencyCode']")[j].InnerText + "</catWH_ru:CurrencyCode>";
+                            partTwoTest += "<catWH_ru:GoodsTNVEDCode>" + bbbb[j].SelectSingleNode(".//*[local-name()='GoodsTNVEDCode']").InnerText + "</catWH_ru:GoodsTNVEDCode>";
+                            partTwoTest += "<catWH_ru:InvoiceCost>" + bbbb[j].SelectSingleNode(".//*[local-name()='InvoiceCost']").InnerText + "</catWH_ru:InvoiceCost>";
+                            partTwoTest += "<catWH_ru:CurrencyCode>" + bbbb[j].SelectSingleNode(".//*[local-name()='CurrencyCode']").InnerText + "</catWH_ru:CurrencyCode>";
 
                             if(FormatMore(versionFormat, "5.18.0-3.4.7"))
                             {
-                                partTwoTest += "<catWH_ru:GoodsDescriptionFull><catWH_ru:GoodsDescription>" + bbbb[j].SelectNodes("//*[local-name()='GoodsDescription']")[j].InnerText + "</catWH_ru:GoodsDescription></catWH_ru:GoodsDescriptionFull>";
+                                partTwoTest += "<catWH_ru:GoodsDescriptionFull><catWH_ru:GoodsDescription>" + bbbb[j].SelectSingleNode(".//*[local-name()='GoodsDescription']").InnerXml + "</catWH_ru:GoodsDescription></catWH_ru:GoodsDescriptionFull>";
                             }
                             else
                             {
-                                partTwoTest += "<catWH_ru:GoodsDescription>" + bbbb[j].SelectNodes("//*[local-name()='GoodsDescription']")[j].InnerText + "</catWH_ru:GoodsDescription>";
+                                partTwoTest += "<catWH_ru:GoodsDescription>" + bbbb[j].SelectSingleNode(".//*[local-name()='GoodsDescription']").InnerXml + "</catWH_ru:GoodsDescription>";
                             }                            
                             
                             partTwoTest += "<catWH_ru:BruttoVolQuant>";
-                            partTwoTest += "<catWH_ru:GoodsQuantity>" + bbbb[j].SelectNodes("//*[local-name()='GoodsQuantity']")[j].InnerText + "</catWH_ru:GoodsQuantity>";
+                            partTwoTest += "<catWH_ru:GoodsQuantity>" + bbbb[j].SelectSingleNode(".//*[local-name()='GoodsQuantity']").InnerText + "</catWH_ru:GoodsQuantity>";
                             partTwoTest += "<catWH_ru:MeasureUnitQualifierName>КГ</catWH_ru:MeasureUnitQualifierName><catWH_ru:MeasureUnitQualifierCode>166</catWH_ru:MeasureUnitQualifierCode></catWH_ru:BruttoVolQuant>";
                             
                             partTwoTest += "<whgou:TransportDoc>";
-                            partTwoTest += "<cat_ru:PrDocumentName>" + bbbb[j].SelectSingleNode("//*[local-name()='PrDocumentName']").InnerText + "</cat_ru:PrDocumentName>";
-                            partTwoTest += "<cat_ru:PrDocumentNumber>" + bbbb[j].SelectSingleNode("//*[local-name()='PrDocumentNumber']").InnerText + "</cat_ru:PrDocumentNumber>";
-                            partTwoTest += "<cat_ru:PrDocumentDate>" + bbbb[j].SelectSingleNode("//*[local-name()='PrDocumentDate']").InnerText + "</cat_ru:PrDocumentDate>";
+                            partTwoTest += "<cat_ru:PrDocumentName>" + bbbb[j].SelectSingleNode(".//*[local-name()='PrDocumentName']").InnerText + "</cat_ru:PrDocumentName>";
+                            partTwoTest += "<cat_ru:PrDocumentNumber>" + bbbb[j].SelectSingleNode(".//*[local-name()='PrDocumentNumber']").InnerText + "</cat_ru:PrDocumentNumber>";
+                            partTwoTest += "<cat_ru:PrDocumentDate>" + bbbb[j].SelectSingleNode(".//*[local-name()='PrDocumentDate']").InnerText + "</cat_ru:PrDocumentDate>";
                             partTwoTest += "</whgou:TransportDoc>";
                         }
-                        catch{}
+                        catch
+                        {
+                            partTwoTest = partTwoTest.Substring(0, goodStart);
+                        }
                         partTwoTest += "<whgou:DO1GoodLink>";
                         partTwoTest += "<whgou:DO1Date>" + mainReportTmp42.SelectSingleNode("//*[local-name()='ReportDate']").InnerText + "</whgou:DO1Date>";
                         partTwoTest += "<whgou:DO1Number>" + mainReportTmp42.SelectSingleNode("//*[local-name()='ReportNumber']").InnerText + "</whgou:DO1Number>";
@@ -454,7 +462,7 @@ namespace lorreVik
                     break;
                 case "CMN.13042":
                     xDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = newDocumentID;
-                    xDoc.SelectSingleNode("//*[local-name()='CloseDateTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";
+                    xDoc.SelectSingleNode("//*[local-name()='CloseDateTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                     xDoc.SelectSingleNode("//*[local-name()='CloseProcedureID']").InnerText = newProcedureId;
                     break;
 

@@ -182,6 +182,10 @@ namespace lorreVik.Tests
             em.Tick(11);
             Assert.Equal(new[] { "CMN.00004", "CMN.13010" }, em.Sent());
             Assert.Equal("3", em.Reply("CMN.13010").getFirstVal("FormReport"));
+            // Without a procedure ID the report is stored all the same and not read again.
+            em.Drop("CMN.13012", "", Emulator.Doc("DO3Report", ""));
+            em.Tick();
+            Assert.Empty(Directory.GetFiles(em.InFolder));
 
             em.Script("SC_OTKAZ_DO3", true);
             em.Drop("CMN.13012", procId, Emulator.Doc("DO3Report", ""));
@@ -189,7 +193,7 @@ namespace lorreVik.Tests
             Assert.Equal(new[] { "CMN.13019" }, em.Sent());
             Assert.Equal("Отказ ДО-3", Emulator.Status(procId));
             em.Drop("CMN.13012", "", Emulator.Doc("DO3Report", ""));
-            em.Tick();
+            em.Tick(2);
             Assert.Equal(new[] { "CMN.13019_np" }, em.Sent());
         }
 
@@ -213,9 +217,11 @@ namespace lorreVik.Tests
         {
             Emulator em = new Emulator();
             string procId = em.OpenProcedure();
-            em.Drop("CMN.13023", procId, Emulator.Doc("OwnerLetter", ""));
+            string letter = Emulator.Doc("OwnerLetter", "");
+            em.Drop("CMN.13023", procId, letter);
             em.Tick();
             Assert.Equal(new[] { "CMN.00004", "CMN.13021" }, em.Sent());
+            Assert.Contains("<d:DocumentID>" + em.Reply("CMN.00004").getFirstVal("RefDocumentID") + "</d:DocumentID>", letter);
             em.Script("SC_OTKAZ_PISMO", true);
             em.Drop("CMN.13023", procId, Emulator.Doc("OwnerLetter", ""));
             em.Tick();

@@ -44,6 +44,10 @@ namespace lorreVik.Tests
             Assert.Contains("ReportDate", em.Reply("CMN.00001P").getFirstVal("ResultDescription"));
             Assert.Equal(1L, Emulator.Query("SELECT COUNT(*) FROM ED_MESSAGES WHERE MSG_TYPE = 'CMN.13011' AND MSG_TOCUSTDIRECTION = 1"));
             Assert.Equal("Проц.открыта", Emulator.Status(procId));
+            // A document in another version's namespace is not valid either.
+            em.Drop("CMN.13023", procId, "<d:OwnerLetter xmlns:d=\"urn:customs.ru:Information:WarehouseDocuments:OwnerLetter:5.14.2\"><d:DocumentID>1</d:DocumentID></d:OwnerLetter>");
+            em.Tick();
+            Assert.Equal(new[] { "CMN.00001P" }, em.Sent());
         }
 
         [Fact]
@@ -55,6 +59,10 @@ namespace lorreVik.Tests
             em.Tick();
             Assert.Equal(new[] { "CMN.00001" }, em.Sent());
             Assert.Equal("XSD schema for Letter not found", em.Reply("CMN.00001").getFirstVal("ResultDescription"));
+            // An empty Object names no schema and is refused the same way.
+            em.Drop("CMN.13023", "", "");
+            em.Tick();
+            Assert.Equal(new[] { "CMN.00001" }, em.Sent());
         }
 
         [Fact]
