@@ -69,7 +69,7 @@ namespace lorreVik
             {
                 xDoc.Load(xml_full_file_name);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -186,8 +186,7 @@ namespace lorreVik
             //<roi:ReceiverInformation></roi:ReceiverInformation>
             xDoc.SelectSingleNode("//m1:Envelope/m1:Header/roi:RoutingInf/roi:ReceiverInformation", nsMngr).InnerText = "smtp://eps.customs.ru/" + userName;
             //<roi:PreparationDateTime></roi:PreparationDateTime>
-            System.Xml.XmlNode newElem = xDoc.SelectSingleNode("//m1:Envelope/m1:Header/roi:RoutingInf/roi:PreparationDateTime", nsMngr);
-            newElem.InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");      //     Внутреннее содержание элемента********* 
+            xDoc.SelectSingleNode("//m1:Envelope/m1:Header/roi:RoutingInf/roi:PreparationDateTime", nsMngr).InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");      //     Внутреннее содержание элемента********* 
             //<m2:ParticipantID></m2:ParticipantID>
             xDoc.SelectSingleNode("//m1:Envelope/m1:Header/m2:EDHeader/m2:ParticipantID", nsMngr).InnerText = userID;
 
@@ -328,44 +327,42 @@ namespace lorreVik
                     XmlDocument mainReport = new XmlDocument();
                     mainReport.Load(this.mainXMLFileName);
                     xDoc.SelectSingleNode("//*[local-name()='OrganizationName']").InnerText = mainReport.SelectNodes("//*[local-name()='OrganizationName']")[1].InnerText;
-                    string sTestRrr = "";
-                    XmlNodeList bb = mainReport.SelectNodes("//*[local-name()='Goods']");
+                    string sGoods = "";
+                    XmlNodeList goods = mainReport.SelectNodes("//*[local-name()='Goods']");
                     int i = 0, j;
-                    for (j = 0; j < bb.Count; j++)
+                    for (j = 0; j < goods.Count; j++)
                     {
                         i++;
-                        sTestRrr += "<wh_ai:Good>";
-                        int goodStart = sTestRrr.Length;
+                        sGoods += "<wh_ai:Good>";
+                        int goodStart = sGoods.Length;
                         try
                         {
-                            sTestRrr += "<catWH_ru:GoodsNumber>" + i.ToString() + "</catWH_ru:GoodsNumber>";
-                            sTestRrr += "<catWH_ru:GoodsTNVEDCode>" + bb[j].SelectSingleNode(".//*[local-name()='GoodsTNVEDCode']").InnerText + "</catWH_ru:GoodsTNVEDCode>";
-                            sTestRrr += "<catWH_ru:InvoiceCost>" + bb[j].SelectSingleNode(".//*[local-name()='InvoiceCost']").InnerText + "</catWH_ru:InvoiceCost>";
-                            sTestRrr += "<catWH_ru:CurrencyCode>" + bb[j].SelectSingleNode(".//*[local-name()='CurrencyCode']").InnerText + "</catWH_ru:CurrencyCode>";
-                            sTestRrr += "<catWH_ru:GoodsDescription>" + bb[j].SelectSingleNode(".//*[local-name()='GoodsDescription']").InnerXml + "</catWH_ru:GoodsDescription>";
-                            sTestRrr += "<catWH_ru:BruttoVolQuant>";
-                            sTestRrr += "<catWH_ru:GoodsQuantity>" + bb[j].SelectSingleNode(".//*[local-name()='GoodsQuantity']").InnerText + "</catWH_ru:GoodsQuantity>";
-                            sTestRrr += "<catWH_ru:MeasureUnitQualifierName>КГ</catWH_ru:MeasureUnitQualifierName><catWH_ru:MeasureUnitQualifierCode>166</catWH_ru:MeasureUnitQualifierCode></catWH_ru:BruttoVolQuant>";
-                            sTestRrr += "<wh_ai:DocBruttoWeight>600</wh_ai:DocBruttoWeight>";
-                            sTestRrr += "<wh_ai:BillDocument>";
-                            sTestRrr += "<cat_ru:PrDocumentName>" + bb[j].SelectSingleNode(".//*[local-name()='PrDocumentName']").InnerText + "</cat_ru:PrDocumentName>";
-                            sTestRrr += "<cat_ru:PrDocumentNumber>" + bb[j].SelectSingleNode(".//*[local-name()='PrDocumentNumber']").InnerText + "</cat_ru:PrDocumentNumber>";
-                            sTestRrr += "<cat_ru:PrDocumentDate>" + bb[j].SelectSingleNode(".//*[local-name()='PrDocumentDate']").InnerText + "</cat_ru:PrDocumentDate>";
-                            sTestRrr += "<catWH_ru:PresentedDocumentModeCode>02013</catWH_ru:PresentedDocumentModeCode><catWH_ru:CustomNumber><cat_ru:CustomsCode>10607040</cat_ru:CustomsCode><cat_ru:RegistrationDate>2019-03-02</cat_ru:RegistrationDate><cat_ru:GTDNumber>0001234</cat_ru:GTDNumber><catWH_ru:WaybillNumPP>123</catWH_ru:WaybillNumPP></catWH_ru:CustomNumber>";
-                            sTestRrr += "</wh_ai:BillDocument>";
-                            sTestRrr += "<wh_ai:GoodsDamageFlag>true</wh_ai:GoodsDamageFlag><wh_ai:DamageDesc>Все сломано</wh_ai:DamageDesc><wh_ai:GoodsViolationFlag>1</wh_ai:GoodsViolationFlag>";
+                            sGoods += "<catWH_ru:GoodsNumber>" + i.ToString() + "</catWH_ru:GoodsNumber>";
+                            sGoods += "<catWH_ru:GoodsTNVEDCode>" + goods[j].SelectSingleNode(".//*[local-name()='GoodsTNVEDCode']").InnerText + "</catWH_ru:GoodsTNVEDCode>";
+                            sGoods += "<catWH_ru:InvoiceCost>" + goods[j].SelectSingleNode(".//*[local-name()='InvoiceCost']").InnerText + "</catWH_ru:InvoiceCost>";
+                            sGoods += "<catWH_ru:CurrencyCode>" + goods[j].SelectSingleNode(".//*[local-name()='CurrencyCode']").InnerText + "</catWH_ru:CurrencyCode>";
+                            sGoods += "<catWH_ru:GoodsDescription>" + goods[j].SelectSingleNode(".//*[local-name()='GoodsDescription']").InnerXml + "</catWH_ru:GoodsDescription>";
+                            sGoods += "<catWH_ru:BruttoVolQuant>";
+                            sGoods += "<catWH_ru:GoodsQuantity>" + goods[j].SelectSingleNode(".//*[local-name()='GoodsQuantity']").InnerText + "</catWH_ru:GoodsQuantity>";
+                            sGoods += "<catWH_ru:MeasureUnitQualifierName>КГ</catWH_ru:MeasureUnitQualifierName><catWH_ru:MeasureUnitQualifierCode>166</catWH_ru:MeasureUnitQualifierCode></catWH_ru:BruttoVolQuant>";
+                            sGoods += "<wh_ai:DocBruttoWeight>600</wh_ai:DocBruttoWeight>";
+                            sGoods += "<wh_ai:BillDocument>";
+                            sGoods += "<cat_ru:PrDocumentName>" + goods[j].SelectSingleNode(".//*[local-name()='PrDocumentName']").InnerText + "</cat_ru:PrDocumentName>";
+                            sGoods += "<cat_ru:PrDocumentNumber>" + goods[j].SelectSingleNode(".//*[local-name()='PrDocumentNumber']").InnerText + "</cat_ru:PrDocumentNumber>";
+                            sGoods += "<cat_ru:PrDocumentDate>" + goods[j].SelectSingleNode(".//*[local-name()='PrDocumentDate']").InnerText + "</cat_ru:PrDocumentDate>";
+                            sGoods += "<catWH_ru:PresentedDocumentModeCode>02013</catWH_ru:PresentedDocumentModeCode><catWH_ru:CustomNumber><cat_ru:CustomsCode>10607040</cat_ru:CustomsCode><cat_ru:RegistrationDate>2019-03-02</cat_ru:RegistrationDate><cat_ru:GTDNumber>0001234</cat_ru:GTDNumber><catWH_ru:WaybillNumPP>123</catWH_ru:WaybillNumPP></catWH_ru:CustomNumber>";
+                            sGoods += "</wh_ai:BillDocument>";
+                            sGoods += "<wh_ai:GoodsDamageFlag>true</wh_ai:GoodsDamageFlag><wh_ai:DamageDesc>Все сломано</wh_ai:DamageDesc><wh_ai:GoodsViolationFlag>1</wh_ai:GoodsViolationFlag>";
                         }
 
                         catch
                         {
                             // A good that lacks a field keeps none of its half-built elements.
-                            sTestRrr = sTestRrr.Substring(0, goodStart);
+                            sGoods = sGoods.Substring(0, goodStart);
                         }
-                        sTestRrr += "</wh_ai:Good>";
+                        sGoods += "</wh_ai:Good>";
                     }
-                    string test1 = xDoc.InnerXml;
-                    test1 = test1.Replace("<EMULATE_TEMPLATE_REQUEST></EMULATE_TEMPLATE_REQUEST>", sTestRrr);
-                    xDoc.InnerXml = test1;
+                    xDoc.InnerXml = xDoc.InnerXml.Replace("<EMULATE_TEMPLATE_REQUEST></EMULATE_TEMPLATE_REQUEST>", sGoods);
 
                     try
                     {
@@ -391,62 +388,60 @@ namespace lorreVik
                     xDoc.SelectSingleNode("//*[local-name()='PrDocumentNumber']").InnerText = string.Format("10612050/{0}/0011865", DateTime.Now.ToString("ddMMyy"));
                     xDoc.SelectSingleNode("//*[local-name()='PrDocumentDate']").InnerText = DateTime.Now.ToString("yyyy-MM-dd");
 
-                    XmlDocument mainReportTmp42 = new XmlDocument();
-                    mainReportTmp42.Load(this.mainXMLFileName);
-                    xDoc.SelectSingleNode("//*[local-name()='OrganizationName']").InnerText = mainReportTmp42.SelectNodes("//*[local-name()='OrganizationName']")[1].InnerText;
-                    string partTwoTest = "";
-                    XmlNodeList bbbb = mainReportTmp42.SelectNodes("//*[local-name()='Goods']");
+                    mainReport = new XmlDocument();
+                    mainReport.Load(this.mainXMLFileName);
+                    xDoc.SelectSingleNode("//*[local-name()='OrganizationName']").InnerText = mainReport.SelectNodes("//*[local-name()='OrganizationName']")[1].InnerText;
+                    string sGoodInfo = "";
+                    goods = mainReport.SelectNodes("//*[local-name()='Goods']");
                     i = 0;
-                    for (j = 0; j < bbbb.Count; j++)
+                    for (j = 0; j < goods.Count; j++)
                     {
                         i++;
-                        partTwoTest += "<whgou:GoodInfo>";
-                        int goodStart = partTwoTest.Length;
+                        sGoodInfo += "<whgou:GoodInfo>";
+                        int goodStart = sGoodInfo.Length;
                         try
                         {
-                            partTwoTest += "<catWH_ru:GoodsNumber>" + i.ToString() + "</catWH_ru:GoodsNumber>";	
-                            partTwoTest += "<catWH_ru:GoodsTNVEDCode>" + bbbb[j].SelectSingleNode(".//*[local-name()='GoodsTNVEDCode']").InnerText + "</catWH_ru:GoodsTNVEDCode>";
-                            partTwoTest += "<catWH_ru:InvoiceCost>" + bbbb[j].SelectSingleNode(".//*[local-name()='InvoiceCost']").InnerText + "</catWH_ru:InvoiceCost>";
-                            partTwoTest += "<catWH_ru:CurrencyCode>" + bbbb[j].SelectSingleNode(".//*[local-name()='CurrencyCode']").InnerText + "</catWH_ru:CurrencyCode>";
+                            sGoodInfo += "<catWH_ru:GoodsNumber>" + i.ToString() + "</catWH_ru:GoodsNumber>";	
+                            sGoodInfo += "<catWH_ru:GoodsTNVEDCode>" + goods[j].SelectSingleNode(".//*[local-name()='GoodsTNVEDCode']").InnerText + "</catWH_ru:GoodsTNVEDCode>";
+                            sGoodInfo += "<catWH_ru:InvoiceCost>" + goods[j].SelectSingleNode(".//*[local-name()='InvoiceCost']").InnerText + "</catWH_ru:InvoiceCost>";
+                            sGoodInfo += "<catWH_ru:CurrencyCode>" + goods[j].SelectSingleNode(".//*[local-name()='CurrencyCode']").InnerText + "</catWH_ru:CurrencyCode>";
 
                             if(FormatMore(versionFormat, "5.18.0-3.4.7"))
                             {
-                                partTwoTest += "<catWH_ru:GoodsDescriptionFull><catWH_ru:GoodsDescription>" + bbbb[j].SelectSingleNode(".//*[local-name()='GoodsDescription']").InnerXml + "</catWH_ru:GoodsDescription></catWH_ru:GoodsDescriptionFull>";
+                                sGoodInfo += "<catWH_ru:GoodsDescriptionFull><catWH_ru:GoodsDescription>" + goods[j].SelectSingleNode(".//*[local-name()='GoodsDescription']").InnerXml + "</catWH_ru:GoodsDescription></catWH_ru:GoodsDescriptionFull>";
                             }
                             else
                             {
-                                partTwoTest += "<catWH_ru:GoodsDescription>" + bbbb[j].SelectSingleNode(".//*[local-name()='GoodsDescription']").InnerXml + "</catWH_ru:GoodsDescription>";
+                                sGoodInfo += "<catWH_ru:GoodsDescription>" + goods[j].SelectSingleNode(".//*[local-name()='GoodsDescription']").InnerXml + "</catWH_ru:GoodsDescription>";
                             }                            
                             
-                            partTwoTest += "<catWH_ru:BruttoVolQuant>";
-                            partTwoTest += "<catWH_ru:GoodsQuantity>" + bbbb[j].SelectSingleNode(".//*[local-name()='GoodsQuantity']").InnerText + "</catWH_ru:GoodsQuantity>";
-                            partTwoTest += "<catWH_ru:MeasureUnitQualifierName>КГ</catWH_ru:MeasureUnitQualifierName><catWH_ru:MeasureUnitQualifierCode>166</catWH_ru:MeasureUnitQualifierCode></catWH_ru:BruttoVolQuant>";
+                            sGoodInfo += "<catWH_ru:BruttoVolQuant>";
+                            sGoodInfo += "<catWH_ru:GoodsQuantity>" + goods[j].SelectSingleNode(".//*[local-name()='GoodsQuantity']").InnerText + "</catWH_ru:GoodsQuantity>";
+                            sGoodInfo += "<catWH_ru:MeasureUnitQualifierName>КГ</catWH_ru:MeasureUnitQualifierName><catWH_ru:MeasureUnitQualifierCode>166</catWH_ru:MeasureUnitQualifierCode></catWH_ru:BruttoVolQuant>";
                             
-                            partTwoTest += "<whgou:TransportDoc>";
-                            partTwoTest += "<cat_ru:PrDocumentName>" + bbbb[j].SelectSingleNode(".//*[local-name()='PrDocumentName']").InnerText + "</cat_ru:PrDocumentName>";
-                            partTwoTest += "<cat_ru:PrDocumentNumber>" + bbbb[j].SelectSingleNode(".//*[local-name()='PrDocumentNumber']").InnerText + "</cat_ru:PrDocumentNumber>";
-                            partTwoTest += "<cat_ru:PrDocumentDate>" + bbbb[j].SelectSingleNode(".//*[local-name()='PrDocumentDate']").InnerText + "</cat_ru:PrDocumentDate>";
-                            partTwoTest += "</whgou:TransportDoc>";
+                            sGoodInfo += "<whgou:TransportDoc>";
+                            sGoodInfo += "<cat_ru:PrDocumentName>" + goods[j].SelectSingleNode(".//*[local-name()='PrDocumentName']").InnerText + "</cat_ru:PrDocumentName>";
+                            sGoodInfo += "<cat_ru:PrDocumentNumber>" + goods[j].SelectSingleNode(".//*[local-name()='PrDocumentNumber']").InnerText + "</cat_ru:PrDocumentNumber>";
+                            sGoodInfo += "<cat_ru:PrDocumentDate>" + goods[j].SelectSingleNode(".//*[local-name()='PrDocumentDate']").InnerText + "</cat_ru:PrDocumentDate>";
+                            sGoodInfo += "</whgou:TransportDoc>";
                         }
                         catch
                         {
-                            partTwoTest = partTwoTest.Substring(0, goodStart);
+                            sGoodInfo = sGoodInfo.Substring(0, goodStart);
                         }
-                        partTwoTest += "<whgou:DO1GoodLink>";
-                        partTwoTest += "<whgou:DO1Date>" + mainReportTmp42.SelectSingleNode("//*[local-name()='ReportDate']").InnerText + "</whgou:DO1Date>";
-                        partTwoTest += "<whgou:DO1Number>" + mainReportTmp42.SelectSingleNode("//*[local-name()='ReportNumber']").InnerText + "</whgou:DO1Number>";
-                        partTwoTest += "<whgou:DO1GoodNumber>" + i.ToString() + "</whgou:DO1GoodNumber>";
-                        partTwoTest += "</whgou:DO1GoodLink>";
-                        partTwoTest += "</whgou:GoodInfo>";
+                        sGoodInfo += "<whgou:DO1GoodLink>";
+                        sGoodInfo += "<whgou:DO1Date>" + mainReport.SelectSingleNode("//*[local-name()='ReportDate']").InnerText + "</whgou:DO1Date>";
+                        sGoodInfo += "<whgou:DO1Number>" + mainReport.SelectSingleNode("//*[local-name()='ReportNumber']").InnerText + "</whgou:DO1Number>";
+                        sGoodInfo += "<whgou:DO1GoodNumber>" + i.ToString() + "</whgou:DO1GoodNumber>";
+                        sGoodInfo += "</whgou:DO1GoodLink>";
+                        sGoodInfo += "</whgou:GoodInfo>";
                     }
-                    string test42 = xDoc.InnerXml;
-                    test42 = test42.Replace("<EMULATE_TEMPLATE_REQUEST></EMULATE_TEMPLATE_REQUEST>", partTwoTest);
-                    xDoc.InnerXml = test42;
+                    xDoc.InnerXml = xDoc.InnerXml.Replace("<EMULATE_TEMPLATE_REQUEST></EMULATE_TEMPLATE_REQUEST>", sGoodInfo);
 
                     try
                     {
                         xDoc.SelectSingleNode("//*[local-name()='ProduceDocuments']").ChildNodes[1].InnerText = customsCoder + "/" + DateTime.Now.ToString("ddMMyy") + "/" + niMsgNumb.ToString("0000000");
-                        xDoc.SelectSingleNode("//*[local-name()='SVHLicenceNumber']").ChildNodes[1].InnerText = mainReportTmp42.SelectSingleNode("//*[local-name()='CertificateNumber']").InnerText;
+                        xDoc.SelectSingleNode("//*[local-name()='SVHLicenceNumber']").ChildNodes[1].InnerText = mainReport.SelectSingleNode("//*[local-name()='CertificateNumber']").InnerText;
                     }
                     catch
                     {
