@@ -378,7 +378,7 @@ namespace lorreVik
                     nEdMSG.messageType = dt3.Rows[i]["PROC_WAITEMSG_TYPE"].ToString();
                     nEdMSG.documentID = dt3.Rows[i]["PROC_WAITEMSG_DOCID"].ToString();
                     nEdMSG.envelopeID = dt3.Rows[i]["PROC_WAITEMSG_INITEVELOPE"].ToString();
-                    nEdMSG.customsCoder = dt3.Rows[i]["PROC_CUSTCODE"].ToString();
+                    nEdMSG.customsCode = dt3.Rows[i]["PROC_CUSTCODE"].ToString();
                     nEdMSG.newProcedureId = dt3.Rows[i]["PROC_PROCEDUREID"].ToString();
                     nEdMSG.userName = dt3.Rows[i]["PROC_USERNAME"].ToString();
                     nEdMSG.userID = dt3.Rows[i]["PROC_USERID"].ToString();

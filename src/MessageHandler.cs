@@ -178,7 +178,7 @@ namespace lorreVik
                 if ((Boolean.Parse(m_sGSettings.m_alSettings["XSDVALIDATE"].ToString()) == true) &&
                    (message.ValidateMe() == false) && (message.messageType != "DO3") && (message.messageType != "TREB")) //5.7.48
                 {
-                    WriteLog(cnt + ". " + f.Name + " validation error {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+                    WriteLog(cnt + ". " + f.Name + " validation error {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
                     // With a procedure ID the refusal is tied to the existing procedure through
                     // its main ID; without one the generic refusal template is used.
                     if (message.newProcedureId != "") //5.0.0
@@ -200,7 +200,7 @@ namespace lorreVik
                 {
                     //Процедура еще не создана, создаем процедуру, отправляем ЗПВП, потом отправляем ответное
                     case "ED.11001":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
                         // CreateProcedure moves the file out of the inbox and sends the first two
                         // replies itself.
                         CreateProcedure(xmlFileName, ref msgNumb);
@@ -208,7 +208,7 @@ namespace lorreVik
                         break;
 
                     case "CMN.13006":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
                         // The procedure number is looked up by the initial envelope ID, not by the
                         // procedure ID.
                         database.GetLastMessageID2(message.initialEnvelopeId, ref procID, ref msgNumb);
@@ -219,7 +219,7 @@ namespace lorreVik
 
                     case "CMN.00004":
                         {
-                            WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+                            WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
                             // procID receives the type of the last message sent in the procedure,
                             // and the inner switch reacts to that type.
                             database.GetLastMessageID(message.newProcedureId, message.initialEnvelopeId, ref procID, ref msgNumb);
@@ -301,7 +301,7 @@ namespace lorreVik
                         }
 
                     case "CMN.13024":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
                         database.GetMainID(message.newProcedureId, ref msgNumb, ref procType);
                         // An existing procedure takes the new status; otherwise a separate
                         // "Операции" procedure is created and msgNumb receives its ID.
@@ -322,7 +322,7 @@ namespace lorreVik
                         break;
                     //Пришел отказ на ДО-1
                     case "CMN.13009":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}"); //5.4.20
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}"); //5.4.20
                         database.GetMainID(message.newProcedureId, ref msgNumb, ref procType); //5.0.0
                         //Отказ на принятие ДО-1 44 скрипт
                         if ((m_sGSettings.m_aScriptsSVH["SC_OTKAZ"] as ed2ScriptElement).m_sIsActive == true)
@@ -330,7 +330,7 @@ namespace lorreVik
                             //Если в процедуре есть что-то записываем в базу
                             WriteMsgToBase(xmlFileName, msgNumb);
                             //5.7.49 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3
-                            database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-1', PROC_TYPE = 'ДО-1', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                            database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-1', PROC_TYPE = 'ДО-1', OWNERNAME = '" + SqlText(message.ownerName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                             // Refusal replies are sent with the container ID standing as the
                             // document ID.
                             message.documentID = message.containerID;
@@ -343,7 +343,7 @@ namespace lorreVik
                         {
                             WriteMsgToBase(xmlFileName, msgNumb);
                             //5.7.49 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3
-                            database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-1', PROC_TYPE = 'ДО-1', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                            database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-1', PROC_TYPE = 'ДО-1', OWNERNAME = '" + SqlText(message.ownerName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                             message.documentID = message.containerID;
                             SendMessage("CMN.13019", msgNumb);
                             // The collected errors are cleared after the refusal so they do not
@@ -359,7 +359,7 @@ namespace lorreVik
                             {
                                 WriteMsgToBase(xmlFileName, msgNumb);
                                 //5.9.4 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3
-                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отчетность ДО-1 предоставлена', PROC_TYPE = 'ДО-1', OWNERNAME= '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отчетность ДО-1 предоставлена', PROC_TYPE = 'ДО-1', OWNERNAME= '" + SqlText(message.ownerName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 message.documentID = message.containerID;
                                 SendMessage("CMN.00004", msgNumb);
                                 //Выгружаем первый ответ по прохождении  ДО-1
@@ -368,18 +368,18 @@ namespace lorreVik
                                     // The reply is not sent now; it is queued as a waiting message
                                     // and sent later by FindWaiteMessage through
                                     // CheckWaiteMessage.
-                                    database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010_CN", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.owneName, "1");//6.0.16
+                                    database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010_CN", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "1");//6.0.16
                                 }
                                 else
                                 {
-                                    database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.owneName, "1");//6.0.16
+                                    database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "1");//6.0.16
                                 }
                             }
                         }
                         break;
                     //Отказ ДО-2
                     case "CMN.13011":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}"); //5.4.20
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}"); //5.4.20
                         // For this format version the DO-2 has no parent procedure, so a new one
                         // is created and receives the "_np" replies.
                         if (message.versionFormat == "5.14.2-3.3.21")//5.14.8 - если ДО-2/3 выгружалась не через основную процедуру, ее следует создать
@@ -402,7 +402,7 @@ namespace lorreVik
                                 if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен в CreateDo2
                                     WriteMsgToBase(xmlFileName, msgNumb);
                                 //5.7.49 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3
-                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-2', PROC_TYPE = 'ДО-2', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-2', PROC_TYPE = 'ДО-2', OWNERNAME = '" + SqlText(message.ownerName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 message.documentID = message.containerID;
                                 SendMessage("CMN.13019", msgNumb);
                             }
@@ -411,7 +411,7 @@ namespace lorreVik
                                 if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен в CreateDo2
                                     WriteMsgToBase(xmlFileName, msgNumb);
                                 //5.7.49 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3
-                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_STATUS = 'Отказ ДО-2', PROC_TYPE = 'ДО-2', OWNERNAME= '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_STATUS = 'Отказ ДО-2', PROC_TYPE = 'ДО-2', OWNERNAME= '" + SqlText(message.ownerName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 SendMessage("CMN.13019_np", msgNumb);
                             }//5.6.38 - конец - используетянезаполненная процедура - ошибка
                         }
@@ -423,7 +423,7 @@ namespace lorreVik
                             if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен в CreateDo2
                                 WriteMsgToBase(xmlFileName, msgNumb);
                             //5.7.49 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3
-                            database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-2', PROC_TYPE = 'ДО-2', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                            database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-2', PROC_TYPE = 'ДО-2', OWNERNAME = '" + SqlText(message.ownerName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                             message.documentID = message.containerID;
                             SendMessage("CMN.13019", msgNumb);
                             message.errorList = "";
@@ -435,20 +435,20 @@ namespace lorreVik
                             {
                                 WriteMsgToBase(xmlFileName, msgNumb);
                                 //5.9.4 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3   
-                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отчетность ДО-2 предоставлена', PROC_TYPE = 'ДО-2', OWNERNAME= '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отчетность ДО-2 предоставлена', PROC_TYPE = 'ДО-2', OWNERNAME= '" + SqlText(message.ownerName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 message.documentID = message.containerID;
                                 SendMessage("CMN.00004", msgNumb);
-                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.owneName, "2");//6.0.16
+                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "2");//6.0.16
                             }
                             else
                             {
-                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.130100", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.owneName, "2");//6.0.16
+                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.130100", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "2");//6.0.16
                             }
                         }
                         break;
                     //Отказ ДО-3
                     case "CMN.13012":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}"); //5.4.20
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}"); //5.4.20
                         if (message.versionFormat == "5.14.2-3.3.21")//5.14.8
                         {
                             // For this version the procedure number comes from the initial
@@ -469,7 +469,7 @@ namespace lorreVik
                             {
                                 if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен выше
                                     WriteMsgToBase(xmlFileName, msgNumb);
-                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-3', PROC_TYPE = 'ДО-3', OWNERNAME = '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отказ ДО-3', PROC_TYPE = 'ДО-3', OWNERNAME = '" + SqlText(message.ownerName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 message.documentID = message.containerID;
                                 SendMessage("CMN.13019", msgNumb);
                             }
@@ -490,11 +490,11 @@ namespace lorreVik
                                 if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен выше
                                     WriteMsgToBase(xmlFileName, msgNumb);
                                 //5.9.4 - добавлено отображение отказа в поле статус процедуры (по аналогии с отказом КТС, отказом ДО-2, отказом ДО-3   
-                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отчетность ДО-3 предоставлена', OWNERNAME= '" + SqlText(message.owneName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
+                                database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отчетность ДО-3 предоставлена', OWNERNAME= '" + SqlText(message.ownerName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 message.documentID = message.containerID;
                                 SendMessage("CMN.00004", msgNumb);
                                 //5.5.42 - 5.22.0
-                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.owneName, "3");//6.0.16
+                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "3");//6.0.16
                             }
                             else
                             {
@@ -509,7 +509,7 @@ namespace lorreVik
                     case "CMN.13036":
                     case "CMN.13037":
                     case "CMN.13038":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
                         database.GetMainID(message.newProcedureId, ref msgNumb, ref procType);
                         if (msgNumb > 0)
                         {
@@ -530,7 +530,7 @@ namespace lorreVik
                         break;
                     //Письмо владельца СВХ
                     case "CMN.13023":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
                         database.GetMainID(message.newProcedureId, ref msgNumb, ref procType);
                         if (msgNumb > 0)
                         {
@@ -551,7 +551,7 @@ namespace lorreVik
                         break;
                     //Пришел отказ на уведомление КТС
                     case "CMN.13020":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}"); //5.4.20
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}"); //5.4.20
                         database.GetMainID(message.newProcedureId, ref msgNumb, ref procType);
                         // The status is written before msgNumb is checked, so with no procedure
                         // found the update targets ID 0.
@@ -580,14 +580,14 @@ namespace lorreVik
                         break;
                     //Пришел ДО-3
                     case "DO3":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
                         // DO3 and TREB messages always create a new procedure of their own.
                         CreateDo3(xmlFileName, ref msgNumb);
                         SendMessage("CMN.13013", msgNumb);
                         break;
                     //Пришел Т-Р
                     case "TREB":
-                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+                        WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
                         CreateTreb(xmlFileName, ref msgNumb);
                         SendMessage("ED.13004", msgNumb);//5.7.56
                         break;
@@ -700,7 +700,7 @@ namespace lorreVik
             database.ExecuteInsertQuery(sqlQuery);
             // Later status updates write this stored path into PROC_CURR_DT.
             message.xmlFileName = fNameTo;
-            WriteLog(rndID + " " + message.organizationName + " {" + message.messageType + "}; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+            WriteLog(rndID + " " + message.organizationName + " {" + message.messageType + "}; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
             // Removing the inbox file marks it as handled; without this it would be read on every
             // tick.
             File.Delete(iXMLfName);
@@ -746,7 +746,7 @@ namespace lorreVik
 
             database.ExecuteInsertQuery(strQry);
 
-            WriteLog(fName + " " + message.organizationName + " {" + iMsgType + "}; " + message.versionFormat + "; CUST:" + message.customsCoder + "}");
+            WriteLog(fName + " " + message.organizationName + " {" + iMsgType + "}; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
         }
 
         //Создание процедуры и запись ее в базу
@@ -757,7 +757,7 @@ namespace lorreVik
                 " PROC_STARTTIME,                               PROC_LMSGTIME, PROC_STATUS, PROC_TYPE) " +
                 "values ('{0}', '{1}', '{2}', " +
                 "'{3}', '{4}', '{5}', '{6}', " +
-                "'{7}', '{8}', 'Открытие процедуры', '-'); ", SqlText(message.envelopeID), SqlText(message.newProcedureId), SqlText(message.customsCoder),
+                "'{7}', '{8}', 'Открытие процедуры', '-'); ", SqlText(message.envelopeID), SqlText(message.newProcedureId), SqlText(message.customsCode),
                     SqlText(message.userName), SqlText(message.userID), SqlText(message.organizationName), SqlText(message.versionFormat),
                     DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
@@ -792,7 +792,7 @@ namespace lorreVik
                 " PROC_STARTTIME,                               PROC_LMSGTIME, PROC_STATUS, PROC_TYPE) " +
                 "values ('{0}', '{1}', '{2}', " +
                 "'{3}', '{4}', '{5}', '{6}', " +
-                "'{7}', '{8}', 'Регистрация ДО-2', 'ДО-2'); ", SqlText(message.envelopeID), SqlText(message.newProcedureId), SqlText(message.customsCoder),
+                "'{7}', '{8}', 'Регистрация ДО-2', 'ДО-2'); ", SqlText(message.envelopeID), SqlText(message.newProcedureId), SqlText(message.customsCode),
                     SqlText(message.userName), SqlText(message.userID), SqlText(message.OrganizationNameTmp), SqlText(message.versionFormat),
                     DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
@@ -821,7 +821,7 @@ namespace lorreVik
                 " PROC_STARTTIME,                               PROC_LMSGTIME, PROC_STATUS, PROC_TYPE) " +
                 "values ('{0}', '{1}', '{2}', " +
                 "'{3}', '{4}', '{5}', '{6}', " +
-                "'{7}', '{8}', 'Операции с товарами', 'Операции'); ", SqlText(message.envelopeID), SqlText(message.newProcedureId), SqlText(message.customsCoder),
+                "'{7}', '{8}', 'Операции с товарами', 'Операции'); ", SqlText(message.envelopeID), SqlText(message.newProcedureId), SqlText(message.customsCode),
                     SqlText(message.userName), SqlText(message.userID), SqlText(message.OrganizationNameTmp), SqlText(message.versionFormat),
                     DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
@@ -849,7 +849,7 @@ namespace lorreVik
                 " PROC_STARTTIME,                               PROC_LMSGTIME, PROC_STATUS, PROC_TYPE) " +
                 "values ('{0}', '{1}', '{2}', " +
                 "'{3}', '{4}', '{5}', '{6}', " +
-                "'{7}', '{8}', 'Запрос ДО-3', 'ДО-3'); ", SqlText(message.envelopeID), SqlText(message.newProcedureId), SqlText(message.customsCoder),
+                "'{7}', '{8}', 'Запрос ДО-3', 'ДО-3'); ", SqlText(message.envelopeID), SqlText(message.newProcedureId), SqlText(message.customsCode),
                     SqlText(message.userName), SqlText(message.userID), SqlText(message.OrganizationNameTmp), SqlText(message.versionFormat),
                     DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
@@ -867,7 +867,7 @@ namespace lorreVik
                 " PROC_STARTTIME,                               PROC_LMSGTIME, PROC_STATUS, PROC_TYPE) " +
                 "values ('{0}', '{1}', '{2}', " +
                 "'{3}', '{4}', '{5}', '{6}', " +
-                "'{7}', '{8}', 'Требоваание', 'ТРЕБ'); ", SqlText(message.envelopeID), SqlText(message.newProcedureId), SqlText(message.customsCoder),
+                "'{7}', '{8}', 'Требоваание', 'ТРЕБ'); ", SqlText(message.envelopeID), SqlText(message.newProcedureId), SqlText(message.customsCode),
                     SqlText(message.userName), SqlText(message.userID), SqlText(message.OrganizationNameTmp), SqlText(message.versionFormat),
                     DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 

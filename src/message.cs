@@ -17,7 +17,7 @@ namespace lorreVik
         public string userName;
         public string userID;
         public string versionFormat;
-        public string customsCoder;
+        public string customsCode;
         public string envelopeID;
         public string initialEnvelopeId;
         public string organizationName;
@@ -25,7 +25,7 @@ namespace lorreVik
         public string newProcedureId;
         public string documentID;
         public string xmlFileName;
-        public string owneName;
+        public string ownerName;
         public string mainXMLFileName;
         public string containerID;
         public string OrganizationNameTmp;
@@ -80,7 +80,7 @@ namespace lorreVik
 
             envelopeID = xDoc.getFirstVal("EnvelopeID");
             initialEnvelopeId = xDoc.getFirstVal("InitialEnvelopeID");
-            customsCoder = xDoc.getFirstVal("CustomsCode");
+            customsCode = xDoc.getFirstVal("CustomsCode");
             versionFormat = xDoc.getFirstVal("SoftVersion");
             versionFormat = versionFormat.Replace("/", "-");
 
@@ -120,7 +120,7 @@ namespace lorreVik
                     newProcedureId = xDoc.getFirstVal("ProccessID");
                     containerID = xDoc.getFirstVal("DocumentID");
                     documentDate = xDoc.getFirstVal("ReportDate") != "" ? DateTime.Parse(xDoc.getFirstVal("ReportDate")) : DateTime.Now;
-                    owneName = xDoc.getFirstVal("PersonSurname") + " " + xDoc.getFirstVal("PersonName");
+                    ownerName = xDoc.getFirstVal("PersonSurname") + " " + xDoc.getFirstVal("PersonName");
                     break;
                 case "CMN.13023":
                     newProcedureId = xDoc.getFirstVal("ProccessID");
@@ -138,7 +138,7 @@ namespace lorreVik
                     if (newProcedureId == "")
                         newProcedureId = System.Guid.NewGuid().ToString();
                     documentDate = xDoc.getFirstVal("ReportDate") != "" ? DateTime.Parse(xDoc.getFirstVal("ReportDate")) : DateTime.Now;
-                    owneName = xDoc.getFirstVal("PersonSurname") + " " + xDoc.getFirstVal("PersonName");
+                    ownerName = xDoc.getFirstVal("PersonSurname") + " " + xDoc.getFirstVal("PersonName");
                     break;
                 case "ED.110020":
                 case "DO3":
@@ -195,7 +195,7 @@ namespace lorreVik
                 xDoc.SelectSingleNode("//*[local-name()='ProccessID']").InnerText = newProcedureId;
             }
 
-            xDoc.SelectSingleNode("//*[local-name()='CustomsCode']").InnerText = customsCoder;
+            xDoc.SelectSingleNode("//*[local-name()='CustomsCode']").InnerText = customsCode;
 
             // ============
             if (!LoadBodyNameSpace(ref nsMngr, versionFormat))
@@ -235,7 +235,7 @@ namespace lorreVik
                     xDoc.SelectSingleNode("//*[local-name()='RegDate']").InnerText = DateTime.Now.ToString("yyyy-MM-dd");
                     xDoc.SelectSingleNode("//*[local-name()='RegTime']").InnerText = DateTime.Now.ToString("HH:mm:ss");
                     xDoc.SelectSingleNode("//*[local-name()='FormReport']").InnerText = this.FormReport;
-                    xDoc.SelectSingleNode("//*[local-name()='CustomsCode']").InnerText = customsCoder;
+                    xDoc.SelectSingleNode("//*[local-name()='CustomsCode']").InnerText = customsCode;
                     xDoc.SelectSingleNode("//*[local-name()='RegistrationDate']").InnerText = DateTime.Now.ToString("yyyy-MM-dd");
 
                     int number = 1000000 + niMsgNumb;
@@ -257,7 +257,7 @@ namespace lorreVik
                     xDoc.SelectSingleNode("//*[local-name()='RefDocumentID']").InnerText = documentID;
 
                     xDoc.SelectSingleNode("//*[local-name()='DecisionDate']").InnerText = DateTime.Now.ToString("yyyy-MM-dd");
-                    xDoc.SelectSingleNode("//*[local-name()='Code']").InnerText = customsCoder;
+                    xDoc.SelectSingleNode("//*[local-name()='Code']").InnerText = customsCode;
 
                     break;
                 case "ED.13004":
@@ -276,11 +276,11 @@ namespace lorreVik
                     xDoc.SelectSingleNode("//*[local-name()='RejectDate']").InnerText = DateTime.Now.ToString("yyyy-MM-dd");
                     xDoc.SelectSingleNode("//*[local-name()='RejectTime']").InnerText = DateTime.Now.ToString("HH:mm:ss");
                     xDoc.SelectSingleNode("//*[local-name()='ReqDate']").InnerText = DateTime.Now.ToString("yyyy-MM-dd");
-                    xDoc.SelectSingleNode("//*[local-name()='Code']").InnerText = customsCoder;
+                    xDoc.SelectSingleNode("//*[local-name()='Code']").InnerText = customsCode;
 
                     number = 1000000 + niMsgNumb;
                     xDoc.SelectSingleNode("//*[local-name()='RejectNumber']").InnerText = number.ToString();
-                    xDoc.SelectSingleNode("//*[local-name()='ReqNumber']").InnerText = customsCoder 
+                    xDoc.SelectSingleNode("//*[local-name()='ReqNumber']").InnerText = customsCode 
                         + "//" + DateTime.Now.ToString("yyyyMMdd") 
                         + "//" + number.ToString();
                     if (this.errorList != "")
@@ -295,9 +295,9 @@ namespace lorreVik
                     xDoc.SelectSingleNode("//*[local-name()='RefDocumentID']").InnerText = documentID;
                     xDoc.SelectSingleNode("//*[local-name()='SendDate']").InnerText = DateTime.Now.ToString("yyyy-MM-dd");
                     xDoc.SelectSingleNode("//*[local-name()='SendTime']").InnerText = DateTime.Now.ToString("HH:mm:ss");
-                    xDoc.SelectSingleNode("//*[local-name()='Code']").InnerText = customsCoder;
+                    xDoc.SelectSingleNode("//*[local-name()='Code']").InnerText = customsCode;
 
-                    xDoc.SelectSingleNode("//*[local-name()='CustomsCode']").InnerText = customsCoder;
+                    xDoc.SelectSingleNode("//*[local-name()='CustomsCode']").InnerText = customsCode;
                     xDoc.SelectSingleNode("//*[local-name()='RegistrationDate']").InnerText = DateTime.Now.ToString("yyyy-MM-dd");
 
                     /* ++++++++++++++++++++++ Установка поля GTDNumber */
@@ -377,7 +377,7 @@ namespace lorreVik
                     xDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = newDocumentID;
                     if (xDoc.SelectSingleNode("//*[local-name()='RegisterNumber']") != null)
                     {
-                        xDoc.SelectSingleNode("//*[local-name()='CustomsCode']").InnerText = customsCoder;
+                        xDoc.SelectSingleNode("//*[local-name()='CustomsCode']").InnerText = customsCode;
                         xDoc.SelectSingleNode("//*[local-name()='RegistrationDate']").InnerText = DateTime.Now.ToString("yyyy-MM-dd");
                         xDoc.SelectSingleNode("//*[local-name()='GTDNumber']").InnerText = (1000000 + niMsgNumb).ToString();
                     }
@@ -440,7 +440,7 @@ namespace lorreVik
 
                     try
                     {
-                        xDoc.SelectSingleNode("//*[local-name()='ProduceDocuments']").ChildNodes[1].InnerText = customsCoder + "/" + DateTime.Now.ToString("ddMMyy") + "/" + niMsgNumb.ToString("0000000");
+                        xDoc.SelectSingleNode("//*[local-name()='ProduceDocuments']").ChildNodes[1].InnerText = customsCode + "/" + DateTime.Now.ToString("ddMMyy") + "/" + niMsgNumb.ToString("0000000");
                         xDoc.SelectSingleNode("//*[local-name()='SVHLicenceNumber']").ChildNodes[1].InnerText = mainReport.SelectSingleNode("//*[local-name()='CertificateNumber']").InnerText;
                     }
                     catch
