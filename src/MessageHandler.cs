@@ -167,7 +167,7 @@ namespace lorreVik
                 }
 
                 //Получали сообщения, записываем в лог
-                String procID = String.Empty;
+                String lastMsgType = String.Empty;
                 String procType = String.Empty;
                 // msgNumb starts at zero for each file; the refusal path for a message without a
                 // procedure ID sends and stores with number 0.
@@ -211,7 +211,7 @@ namespace lorreVik
                         WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
                         // The procedure number is looked up by the initial envelope ID, not by the
                         // procedure ID.
-                        database.GetLastMessageID2(message.initialEnvelopeId, ref procID, ref msgNumb);
+                        database.GetLastMessageID2(message.initialEnvelopeId, ref lastMsgType, ref msgNumb);
                         WriteMsgToBase(xmlFileName, msgNumb);
                         SendMessage("CMN.00002", msgNumb);
                         SendMessage("CMN.00004", msgNumb);
@@ -220,10 +220,10 @@ namespace lorreVik
                     case "CMN.00004":
                         {
                             WriteLog(cnt + ". " + f.Name + " " + message.organizationName + " {" + message.messageType + "; " + message.versionFormat + "; CUST:" + message.customsCode + "}");
-                            // procID receives the type of the last message sent in the procedure,
+                            // lastMsgType receives the type of the last message sent in the procedure,
                             // and the inner switch reacts to that type.
-                            database.GetLastMessageID(message.newProcedureId, message.initialEnvelopeId, ref procID, ref msgNumb);
-                            switch (procID)
+                            database.GetLastMessageID(message.newProcedureId, message.initialEnvelopeId, ref lastMsgType, ref msgNumb);
+                            switch (lastMsgType)
                             {
                                 case "CMN.13010_CN": //5.14.6
                                 case "CMN.13010":  //Пришел ответ с принятием ДО-1
@@ -453,7 +453,7 @@ namespace lorreVik
                         {
                             // For this version the procedure number comes from the initial
                             // envelope ID and the file is stored at once.
-                            database.GetLastMessageID2(message.initialEnvelopeId, ref procID, ref msgNumb);
+                            database.GetLastMessageID2(message.initialEnvelopeId, ref lastMsgType, ref msgNumb);
                             WriteMsgToBase(xmlFileName, msgNumb);
                             SendMessage("CMN.00002_np", msgNumb);
                             SendMessage("CMN.00004_np", msgNumb);
@@ -635,7 +635,7 @@ namespace lorreVik
         }
 
         //Поиск неотработанного сообщения
-        private void FindWaiteMessage(String msgType, int msgNumb, int currMessage)
+        private void FindWaiteMessage(String msgType, int msgNumb, int currUser)
         {
             // The queued reply belongs to the user saved with it, so the outbox is switched to
             // that user before sending.
@@ -715,21 +715,21 @@ namespace lorreVik
             fNameTempl = InFolder(Application.StartupPath + "\\Template\\", Application.StartupPath + "\\Template\\" + message.versionFormat  + "\\" + iMsgType + ".XML");
             // Two replies sent within one second get distinct names through the counter.
             fName = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + "-00" + GetNewNumb() + ".XML";
-            fFolder = InFolder(Application.StartupPath + "\\Exchange\\", Application.StartupPath + "\\Exchange\\"
+            fNameFrom = InFolder(Application.StartupPath + "\\Exchange\\", Application.StartupPath + "\\Exchange\\"
                 + message.userName.Replace(":", "").Replace("/", "") + "\\"
                 + message.newProcedureId + "\\" + fName);
 
-            fNameFrom = InFolder(Application.StartupPath + "\\Exchange\\", Application.StartupPath + "\\Exchange\\"
+            fFolder = InFolder(Application.StartupPath + "\\Exchange\\", Application.StartupPath + "\\Exchange\\"
                 + message.userName.Replace(":", "").Replace("/", "") + "\\"
                 + message.newProcedureId + "\\");
-            if (Directory.Exists(fNameFrom) == false) { Directory.CreateDirectory(fNameFrom); };
+            if (Directory.Exists(fFolder) == false) { Directory.CreateDirectory(fFolder); };
             // The reply is built in the procedure's archive folder first, then copied to the
             // outbox.
-            message.XMLPrepareHeaderBodyAndSave(fNameTempl, fFolder, iMsgType, niMsgNumb);
+            message.XMLPrepareHeaderBodyAndSave(fNameTempl, fNameFrom, iMsgType, niMsgNumb);
 
             // The outbox path is joined by concatenation and must end with a separator; an
             // existing file with the same name makes the copy throw.
-            File.Copy(fFolder, ((ed2user)m_sGSettings.m_alUsers[m_iCurrentUser]).m_sOutFolder + fName);
+            File.Copy(fNameFrom, ((ed2user)m_sGSettings.m_alUsers[m_iCurrentUser]).m_sOutFolder + fName);
 
             strQry = String.Format("INSERT INTO  ED_MESSAGES (MSG_NUMB, MSG_PROCEDUREID, MSG_EVELOPEID, " +
                                 " MSG_INTIME, MSG_TYPE,  MSG_TOCUSTDIRECTION, " +
@@ -738,11 +738,11 @@ namespace lorreVik
                                 " '{6}'); ",
                                 niMsgNumb, SqlText(message.newProcedureId), SqlText(message.newEnvelopeID),
                                 DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
-                                SqlText(iMsgType), "0", SqlText(fFolder)); //1 - входящее, 0 -исходящее
+                                SqlText(iMsgType), "0", SqlText(fNameFrom)); //1 - входящее, 0 -исходящее
 
             // Later steps that read message.xmlFileName now see the reply just sent, not the
             // incoming file.
-            message.xmlFileName = fFolder;
+            message.xmlFileName = fNameFrom;
 
             database.ExecuteInsertQuery(strQry);
 
@@ -855,7 +855,7 @@ namespace lorreVik
 
 
             int idProc = database.ExecuteInsertQuery(strQuery);
-            string fNameTo = CopyXMLFile(message.userName, message.newProcedureId, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + "-001.XML", iXMLfName);
+            CopyXMLFile(message.userName, message.newProcedureId, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + "-001.XML", iXMLfName);
             iMsgNumb = idProc;
         }
 
@@ -873,7 +873,7 @@ namespace lorreVik
 
 
             int idProc = database.ExecuteInsertQuery(strQuery);
-            string fNameTo = CopyXMLFile(message.userName, message.newProcedureId, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + "-001.XML", iXMLfName);
+            CopyXMLFile(message.userName, message.newProcedureId, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + "-001.XML", iXMLfName);
             iMsgNumb = idProc;
         }
 
@@ -881,22 +881,22 @@ namespace lorreVik
         private String CopyXMLFile(string nsUser, string nsProc, string nsNewFName, string nsOldFName)
         {
             //определяем папку назначения
-            string uf = nsUser.Replace("/", "");
-            uf = uf.Replace(":", "");
-            String fNsts2user = Application.StartupPath + "\\Exchange\\";
-            uf = InFolder(fNsts2user, fNsts2user + uf);
+            string fFolder = nsUser.Replace("/", "");
+            fFolder = fFolder.Replace(":", "");
+            String fExchange = Application.StartupPath + "\\Exchange\\";
+            fFolder = InFolder(fExchange, fExchange + fFolder);
 
             //Проверяем наличие папки с пользовательскими логами - если нет, то создаем
-            if (Directory.Exists(uf) == false) Directory.CreateDirectory(uf);
-            uf = InFolder(fNsts2user, uf + "\\" + nsProc);
-            if (Directory.Exists(uf) == false) Directory.CreateDirectory(uf);
+            if (Directory.Exists(fFolder) == false) Directory.CreateDirectory(fFolder);
+            fFolder = InFolder(fExchange, fFolder + "\\" + nsProc);
+            if (Directory.Exists(fFolder) == false) Directory.CreateDirectory(fFolder);
 
             // Copy and then delete acts as the move; if the copy fails the source stays in the
             // inbox.
-            File.Copy(nsOldFName, uf + '\\' + nsNewFName);
+            File.Copy(nsOldFName, fFolder + '\\' + nsNewFName);
             File.Delete(nsOldFName);
 
-            return uf + '\\' + nsNewFName;
+            return fFolder + '\\' + nsNewFName;
         }
 
         //***********************************************************************************************
