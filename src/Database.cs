@@ -79,8 +79,7 @@ namespace lorreVik
             SetConnection();
             sql_con.Open();
             sql_cmd = sql_con.CreateCommand();
-            string CommandText = iSQL_MAINGRID;
-            DB = new SQLiteDataAdapter(CommandText, sql_con);
+            DB = new SQLiteDataAdapter(iSQL_MAINGRID, sql_con);
             // Reset drops the previous result, so Tables[0] is always the fresh query.
             ds.Reset();
             DB.Fill(ds);
@@ -243,8 +242,7 @@ namespace lorreVik
             sql_con.Open();
             sql_cmd = sql_con.CreateCommand();
             // nID is matched against MSG_NUMB, so it is the procedure's ID, not an envelope.
-            string CommandText = iSQL_MMSGGRID + nID.ToString();
-            DB2 = new SQLiteDataAdapter(CommandText, sql_con);
+            DB2 = new SQLiteDataAdapter(iSQL_MMSGGRID + nID.ToString(), sql_con);
             ds2.Reset();
             DB2.Fill(ds2);
             dt2 = ds2.Tables[0];
@@ -253,8 +251,8 @@ namespace lorreVik
         }
 
         // Обновить ожидаемое сообщение 
-        public void UpdateProc_WriteWaiteMsg(int niMsgId, int nbMSGStatus, string niMSGType, int niMsgCnt,
-            string nsEnvelopeId, string nsDocumentID, int nCurrMsg, string ownername, string FormReport)
+        public void UpdateProc_WriteWaiteMsg(int niMsgId, int nbMSGStatus, string nsMSGType, int niMsgCnt,
+            string nsEnvelopeId, string nsDocumentID, int nCurrUser, string ownername, string FormReport)
         {
             // признак, что документ ждет ответа
             string sSQL = SQL_MSG_UPDATE +
@@ -264,14 +262,14 @@ namespace lorreVik
               ",  PROC_WAITEMSG_INITEVELOPE=@envelopeId" +
               ", PROC_WAITEMSG_DOCID=@documentId" +
               ", FORMREPORT=@formReport" +
-              ", PROC_CURUSER=" + nCurrMsg +
+              ", PROC_CURUSER=" + nCurrUser +
               ", OWNERNAME=@ownerName" +
               " WHERE ID=" + niMsgId;
             SetConnection();
             sql_con.Open();
             sql_cmd = sql_con.CreateCommand();
             sql_cmd.CommandText = sSQL;
-            sql_cmd.Parameters.AddWithValue("@msgType", niMSGType ?? "");
+            sql_cmd.Parameters.AddWithValue("@msgType", nsMSGType ?? "");
             sql_cmd.Parameters.AddWithValue("@envelopeId", nsEnvelopeId ?? "");
             sql_cmd.Parameters.AddWithValue("@documentId", nsDocumentID ?? "");
             sql_cmd.Parameters.AddWithValue("@formReport", FormReport ?? "");
@@ -354,8 +352,7 @@ namespace lorreVik
             sql_con.Open();
             // Получить сообщения, на которые ожидается ответ
             int iMyCnt, mIDResp;
-            string CommandText = SQL_PROC_SELECTWAIT;
-            DB3 = new SQLiteDataAdapter(CommandText, sql_con);
+            DB3 = new SQLiteDataAdapter(SQL_PROC_SELECTWAIT, sql_con);
             ds3.Reset();
             DB3.Fill(ds3);
             dt3 = ds3.Tables[0];
