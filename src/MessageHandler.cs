@@ -368,11 +368,11 @@ namespace lorreVik
                                     // The reply is not sent now; it is queued as a waiting message
                                     // and sent later by FindWaiteMessage through
                                     // CheckWaiteMessage.
-                                    database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010_CN", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "1");//6.0.16
+                                    database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010_CN", Const.EMUL.MAX_STEP, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "1");//6.0.16
                                 }
                                 else
                                 {
-                                    database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "1");//6.0.16
+                                    database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", Const.EMUL.MAX_STEP, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "1");//6.0.16
                                 }
                             }
                         }
@@ -438,11 +438,11 @@ namespace lorreVik
                                 database.ExecuteUpdateQuery("UPDATE ED_PROCEDURES SET PROC_CURR_DT = '" + SqlText(message.xmlFileName) + "', PROC_STATUS = 'Отчетность ДО-2 предоставлена', PROC_TYPE = 'ДО-2', OWNERNAME= '" + SqlText(message.ownerName) + "'  WHERE ID = " + msgNumb);//6.0.15 - Владелец
                                 message.documentID = message.containerID;
                                 SendMessage("CMN.00004", msgNumb);
-                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "2");//6.0.16
+                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", Const.EMUL.MAX_STEP, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "2");//6.0.16
                             }
                             else
                             {
-                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.130100", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "2");//6.0.16
+                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.130100", Const.EMUL.MAX_STEP, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "2");//6.0.16
                             }
                         }
                         break;
@@ -494,14 +494,14 @@ namespace lorreVik
                                 message.documentID = message.containerID;
                                 SendMessage("CMN.00004", msgNumb);
                                 //5.5.42 - 5.22.0
-                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", 10, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "3");//6.0.16
+                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010", Const.EMUL.MAX_STEP, message.envelopeID, message.documentID, m_iCurrentUser, message.ownerName, "3");//6.0.16
                             }
                             else
                             {
                                 if (message.versionFormat != "5.14.2-3.3.21") //файл уже сохранен выше
                                     WriteMsgToBase(xmlFileName, msgNumb);
                                 // The owner name is passed as an empty string in this branch.
-                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010_DO3", 10, message.envelopeID, message.documentID, m_iCurrentUser, "", "3");//6.0.16 - Назначена пустая строка
+                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13010_DO3", Const.EMUL.MAX_STEP, message.envelopeID, message.documentID, m_iCurrentUser, "", "3");//6.0.16 - Назначена пустая строка
                             }
                         }
                         break;
@@ -573,9 +573,9 @@ namespace lorreVik
                             }
                             else if (message.checkNodeExist("ExtraGoods", nStr) == true)//5.8.66
                                 //Требуются 2 ответа для дальнейшей успешной работы процедуры:  CMN.13021_CN - нужен для формирвоания XML с доп. товарами и CMN.13021 - для дальнейшей работы
-                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13021_CN", 10, message.envelopeID, message.documentID, m_iCurrentUser, "", "1"); //5.0.25
+                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13021_CN", Const.EMUL.MAX_STEP, message.envelopeID, message.documentID, m_iCurrentUser, "", "1"); //5.0.25
                             else //5.5.72
-                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13021", 10, message.envelopeID, message.documentID, m_iCurrentUser, "", "1"); //5.8.58//67
+                                database.UpdateProc_WriteWaiteMsg(msgNumb, 1, "CMN.13021", Const.EMUL.MAX_STEP, message.envelopeID, message.documentID, m_iCurrentUser, "", "1"); //5.8.58//67
                         }
                         break;
                     //Пришел ДО-3
