@@ -163,13 +163,13 @@ namespace lorreVik
             this.dgvMessages.AllowUserToDeleteRows = false;
             this.dgvMessages.BackgroundColor = SystemColors.Window;
             this.dgvMessages.Dock = DockStyle.Bottom;
-            this.dgvMessages.Height = 0xb4;
+            this.dgvMessages.Height = 180;
             this.dgvMessages.Name = "dgvMessages";
             this.dgvMessages.ReadOnly = true;
             this.dgvMessages.RowHeadersVisible = false;
             this.dgvMessages.TabIndex = 2;
             this.txtLog.Dock = DockStyle.Bottom;
-            this.txtLog.Height = 0x96;
+            this.txtLog.Height = 150;
             this.txtLog.Multiline = true;
             this.txtLog.Name = "txtLog";
             this.txtLog.ReadOnly = true;

@@ -64,9 +64,9 @@ namespace lorreVik
             ((System.ComponentModel.ISupportInitialize)(this.dgvSVHScripts)).BeginInit();
             base.SuspendLayout();
             this.panel1.Controls.Add(this.dgvSVHScripts);
-            this.panel1.Location = new Point(0x15, 9);
+            this.panel1.Location = new Point(21, 9);
             this.panel1.Name = "panel1";
-            this.panel1.Size = new Size(0x19e, 0x11f);
+            this.panel1.Size = new Size(414, 287);
             this.panel1.TabIndex = 13;
             this.dgvSVHScripts.AllowUserToAddRows = false;
             this.dgvSVHScripts.AllowUserToDeleteRows = false;
@@ -76,8 +76,8 @@ namespace lorreVik
             this.dgvSVHScripts.BorderStyle = BorderStyle.None;
             this.dgvSVHScripts.CellBorderStyle = DataGridViewCellBorderStyle.Sunken;
             dataGridViewCellStyle2.Alignment = DataGridViewContentAlignment.MiddleLeft;
-            dataGridViewCellStyle2.BackColor = Color.FromArgb(0xc0, 0xff, 0xc0);
-            dataGridViewCellStyle2.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0xcc);
+            dataGridViewCellStyle2.BackColor = Color.FromArgb(192, 255, 192);
+            dataGridViewCellStyle2.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 204);
             dataGridViewCellStyle2.ForeColor = SystemColors.WindowText;
             dataGridViewCellStyle2.SelectionBackColor = SystemColors.Highlight;
             dataGridViewCellStyle2.SelectionForeColor = SystemColors.HighlightText;
@@ -94,7 +94,7 @@ namespace lorreVik
             this.dgvSVHScripts.RowHeadersBorderStyle = DataGridViewHeaderBorderStyle.None;
             dataGridViewCellStyle3.Alignment = DataGridViewContentAlignment.MiddleLeft;
             dataGridViewCellStyle3.BackColor = SystemColors.Control;
-            dataGridViewCellStyle3.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0xcc);
+            dataGridViewCellStyle3.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 204);
             dataGridViewCellStyle3.ForeColor = SystemColors.WindowText;
             dataGridViewCellStyle3.SelectionBackColor = SystemColors.Highlight;
             dataGridViewCellStyle3.SelectionForeColor = SystemColors.HighlightText;
@@ -107,7 +107,7 @@ namespace lorreVik
             this.dgvSVHScripts.ShowCellToolTips = false;
             this.dgvSVHScripts.ShowEditingIcon = false;
             this.dgvSVHScripts.ShowRowErrors = false;
-            this.dgvSVHScripts.Size = new Size(0x19e, 0x11f);
+            this.dgvSVHScripts.Size = new Size(414, 287);
             this.dgvSVHScripts.TabIndex = 1;
             this.clmnScriptCheck.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCells;
             this.clmnScriptCheck.HeaderText = "";
@@ -126,7 +126,7 @@ namespace lorreVik
             this.button2.DialogResult = DialogResult.Cancel;
             this.button2.Image = Properties.Resources._1316161686_001_05;
             this.button2.ImageAlign = ContentAlignment.MiddleLeft;
-            this.button2.Location = new Point(0xe3, 0x14f);
+            this.button2.Location = new Point(227, 335);
             this.button2.Name = "button2";
             this.button2.Size = new Size(130, 30);
             this.button2.TabIndex = 9;
@@ -135,7 +135,7 @@ namespace lorreVik
             this.button1.DialogResult = DialogResult.OK;
             this.button1.Image = Properties.Resources._1316161702_001_06;
             this.button1.ImageAlign = ContentAlignment.MiddleLeft;
-            this.button1.Location = new Point(0x4b, 0x14f);
+            this.button1.Location = new Point(75, 335);
             this.button1.Name = "button1";
             this.button1.Size = new Size(130, 30);
             this.button1.TabIndex = 8;
@@ -143,16 +143,16 @@ namespace lorreVik
             this.button1.UseVisualStyleBackColor = true;
             this.button1.Click += new EventHandler(this.button1_Click);
             this.checkBoxValidateMessage.AutoSize = true;
-            this.checkBoxValidateMessage.Location = new Point(0x15, 0x12e);
+            this.checkBoxValidateMessage.Location = new Point(21, 302);
             this.checkBoxValidateMessage.Name = "checkBoxValidateMessage";
-            this.checkBoxValidateMessage.Size = new Size(190, 0x11);
+            this.checkBoxValidateMessage.Size = new Size(190, 17);
             this.checkBoxValidateMessage.TabIndex = 14;
             this.checkBoxValidateMessage.Text = "Проверять сообщения по схеме";
             this.checkBoxValidateMessage.UseVisualStyleBackColor = true;
             this.checkBoxValidateMessage.CheckedChanged += new EventHandler(this.checkBoxValidateMessage_CheckedChanged);
             base.AutoScaleDimensions = new SizeF(6f, 13f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(0x1ca, 0x175);
+            base.ClientSize = new Size(458, 373);
             base.Controls.Add(this.checkBoxValidateMessage);
             base.Controls.Add(this.button2);
             base.Controls.Add(this.button1);
