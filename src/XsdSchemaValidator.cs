@@ -33,7 +33,7 @@ namespace lorreVik
         {
             XmlDocument xmldoc;
 
-            validationResult = string.Empty; ;
+            validationResult = string.Empty;
 
             // check that file is present
             if (!File.Exists(filename))
